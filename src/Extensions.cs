@@ -4,11 +4,14 @@
 using System.Collections.Generic;
 using System.Linq;
 
-public static class Extensions
+namespace ModuleControl.PkgStdLib
 {
-    public static T[] SubArray<T>(this T[] array, int offset, int length)
+    public static class Extensions
     {
-        return new List<T>(array).GetRange(offset, length).ToArray();
-    }
+        public static T[] SubArray<T>(this T[] array, int offset, int length)
+        {
+            return new List<T>(array).GetRange(offset, length).ToArray();
+        }
 
+    }
 }

@@ -206,38 +206,4 @@ namespace ModuleControl
             }
         }
     }
-
-    // holds addresses (2 bytes each).
-    // adresses are uint 32
-    public class dsPIC33EMemoryPage
-    {
-        public bool flagUsed;  // memory range was used
-
-        public uint baseAddress;
-        public int cntCmds;
-        public uint[] Address = new uint[500];  // address for each command
-        public uint[] Data = new uint[500]; // data for each command
-
-        public dsPIC33EMemoryPage(uint adress)
-        {
-            baseAddress = adress;
-            cntCmds = 0;
-            flagUsed = false;
-        }
-
-        // Stores one data byte (given as hex string) at the given address
-        public void AddCommand(uint adr, string DataString)
-        {
-            if (cntCmds >= Address.Length || cntCmds >= Data.Length)
-            {
-                throw new InvalidDataException("Too many data bytes for memory page at 0x" + baseAddress.ToString("X"));
-            }
-            Address[cntCmds] = adr;
-            Data[cntCmds] = Convert.ToUInt32(DataString, 16);
-
-            cntCmds++;
-            flagUsed = true;
-        }
-
-    }
 }
