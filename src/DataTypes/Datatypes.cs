@@ -874,4 +874,33 @@ namespace DataTypes
         }
 
     }//end class Vector3
+
+    //----------------------------------------------------
+    //moving average over the last values
+    //----------------------------------------------------
+    public class FilterAverage
+    {
+        private readonly double[] values;
+        private int count;
+        private int next;
+        private double sum;
+
+        public FilterAverage(int window)
+        {
+            this.values = new double[window];
+        }
+
+        // adds a value and returns the average of the last window values
+        public double GetNewAverage(double value)
+        {
+            if (this.count == this.values.Length)
+                this.sum -= this.values[this.next];
+            else
+                this.count++;
+            this.values[this.next] = value;
+            this.sum += value;
+            this.next = (this.next + 1) % this.values.Length;
+            return this.sum / this.count;
+        }
+    }//end class FilterAverage
  }//end namespace

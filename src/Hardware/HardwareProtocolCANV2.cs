@@ -18,7 +18,6 @@ using AmpIO;
 using Hardware.AmpParameter;
 using log4net;
 using ModuleControl;
-using ModuleControl.FWUpdate;
 using ModuleControl.PkgHardware.FWUpdate;
 
 namespace Hardware

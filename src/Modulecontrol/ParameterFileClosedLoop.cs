@@ -16,7 +16,6 @@ using System.Xml;
 using Hardware.AmpParameter;
 using log4net;
 using Hardware;
-using Hardware.AmpParameter.Descriptions;
 
 namespace ModuleControl
 {
