@@ -22,11 +22,13 @@ namespace CriBox
         private volatile bool running;
         private int sendCnt;
 
-        public SimulatedModule Module { get; } = new SimulatedModule();
+        public SimulatedModule Module { get; }
 
-        public CriBox(int port = 3920)
+        public CriBox(int port = 3920, SimulatedModule module = null)
         {
             listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            Module = module ?? new SimulatedModule();
         }
 
         public static void Main(string[] args)

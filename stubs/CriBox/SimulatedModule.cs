@@ -42,7 +42,7 @@ namespace CriBox
         public int StoredCount { get; private set; }
 
         /// <summary>Takes one frame sent to CAN ID id and returns the frames the module answers.</summary>
-        public List<KeyValuePair<int, byte[]>> Receive(int id, byte[] d)
+        public virtual List<KeyValuePair<int, byte[]>> Receive(int id, byte[] d)
         {
             var replies = new List<KeyValuePair<int, byte[]>>();
             if (d.Length == 0) return replies;
@@ -128,7 +128,7 @@ namespace CriBox
             return d[at] << 24 | d[at + 1] << 16 | d[at + 2] << 8 | d[at + 3];
         }
 
-        private static KeyValuePair<int, byte[]> Frame(int id, params int[] bytes)
+        protected static KeyValuePair<int, byte[]> Frame(int id, params int[] bytes)
         {
             byte[] data = new byte[8];
             for (int i = 0; i < 8; i++) data[i] = (byte)bytes[i];

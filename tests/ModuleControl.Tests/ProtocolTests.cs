@@ -16,14 +16,19 @@ namespace ModuleControl.Tests
     /// The CRI box stand-in on 127.0.0.1:3920 and a protocol connected to it over Ethernet, joined
     /// as SingleModule.ConnectEthernet joins them.
     /// </summary>
-    public sealed class CriConnection : IDisposable
+    public class CriConnection : IDisposable
     {
         public const int CanId = 0x18;
-        public readonly CriBox.CriBox Box = new CriBox.CriBox(3920);
+        public readonly CriBox.CriBox Box;
         public readonly HardwareProtocolCANV2 Itf = new HardwareProtocolCANV2();
 
-        public CriConnection()
+        public CriConnection() : this(null)
         {
+        }
+
+        protected CriConnection(CriBox.SimulatedModule module)
+        {
+            Box = new CriBox.CriBox(3920, module);
             Box.Start();
             Itf.Init("SingleModule", "SixAxisStandard", WriteRobotIni("PCANUSB"));
             Itf.SetInterfaceCRI();

@@ -7,7 +7,6 @@
  */
 using ModuleControl.PkgHardware;
 using ModuleControl.PkgHardware.CAN;
-using ModuleControl.PkgHardware.Utilities;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -19,7 +18,7 @@ namespace ModuleControl.PkgUserInterface
     /// </summary>
     public partial class FirmwareUpdateExpert : Window
     {
-        private ModuleControl.PkgHardware.Hardware.HardwareProtocolCANV2 protocol;
+        private Hardware.HardwareProtocolCANV2 protocol;
         private FWUpdate Updater = null;
         /// <summary>
         /// Holds the most recent firmware write thread so that bWriteFWe_Click can tell whether a
@@ -33,7 +32,7 @@ namespace ModuleControl.PkgUserInterface
         private int canID = 0x10;
         private static readonly log4net.ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
-        public FirmwareUpdateExpert(int canID, FWUpdate updater, ModuleControl.PkgHardware.Hardware.HardwareProtocolCANV2 p_protocol)
+        public FirmwareUpdateExpert(int canID, FWUpdate updater, Hardware.HardwareProtocolCANV2 p_protocol)
         {
             protocol = p_protocol;
             InitializeComponent();
@@ -45,7 +44,7 @@ namespace ModuleControl.PkgUserInterface
         {
             Thread t = new Thread(() =>
             {
-                protocol.RestartDevice(canID, PkgHardware.Hardware.HardwareProtocolCANV2.RESTART_STATE.RESTART_COMPLETED_BOOTLOADER);
+                protocol.RestartDevice(canID, Hardware.HardwareProtocolCANV2.RESTART_STATE.RESTART_COMPLETED_BOOTLOADER);
             });
             t.Start();
         }

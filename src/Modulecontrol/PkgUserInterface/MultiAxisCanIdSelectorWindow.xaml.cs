@@ -4,7 +4,6 @@
  * copies the control's current values and sets DialogResult to true. Cancel closes the window
  * without changing either field.
  */
-using ModuleControl.PkgHardware.Utilities;
 using System.Windows;
 using System.Windows.Controls;
 
