@@ -2,6 +2,12 @@ using System.Globalization;
 
 namespace ModuleControl.PkgBELBEFENProduction
 {
+    enum EncoderCalibrationDirection
+    {
+        Forward,
+        Backward
+    }
+
     class EncoderCalibrationDataEntry
     {
         public int EncPos { get; set; }

@@ -16,6 +16,33 @@ namespace ModuleControl.PkgBurstMode
         }
     }
     #endregion
+    #region Modes
+    /// <summary>
+    /// What the module records in burst mode, in the order of the mode combo box; sent as the mode
+    /// byte of the CAN frame {1, 0xB0, mode}.
+    /// </summary>
+    enum BurstModeType
+    {
+        Disabled = 0,
+        Velocity,
+        RMSCurrent,
+        Position,
+        DCurrent,
+        QCurrent
+    }
+
+    /// <summary>
+    /// Which set point the main window's motion timer takes from BurstModeSharedData.
+    /// </summary>
+    enum BurstModeControlType
+    {
+        Disabled = 0,
+        Position,
+        Velocity,
+        Torque,
+        PWM
+    }
+    #endregion
     #region All related Settings
     static class BurstModeSettings
     {

@@ -145,14 +145,14 @@ namespace ModuleControl.PkgBurstMode
                                     dfSetPointSum = dfSetPointSum / nPointCount; // avg
                                     dfValueSum = dfValueSum / nPointCount; // avg
 
-                                    aSetPoints.Add(new ObservablePoint(m_DataPoints[nGroupStart].Index + (nGroupSize / 2), dfSetPointSum));
-                                    aValues.Add(new ObservablePoint(m_DataPoints[nGroupStart].Index + (nGroupSize / 2), dfValueSum));
+                                    aSetPoints.Add(new ObservablePoint(m_DataPoints[nGroupStart].Index + (ulong)(nGroupSize / 2), dfSetPointSum));
+                                    aValues.Add(new ObservablePoint(m_DataPoints[nGroupStart].Index + (ulong)(nGroupSize / 2), dfValueSum));
 
-                                    aSetPointsMax.Add(new ObservablePoint(m_DataPoints[nGroupStart].Index + (nGroupSize / 2), dfSetPointMax));
-                                    aValuesMax.Add(new ObservablePoint(m_DataPoints[nGroupStart].Index + (nGroupSize / 2), dfValueMax));
+                                    aSetPointsMax.Add(new ObservablePoint(m_DataPoints[nGroupStart].Index + (ulong)(nGroupSize / 2), dfSetPointMax));
+                                    aValuesMax.Add(new ObservablePoint(m_DataPoints[nGroupStart].Index + (ulong)(nGroupSize / 2), dfValueMax));
 
-                                    aSetPointsMin.Add(new ObservablePoint(m_DataPoints[nGroupStart].Index + (nGroupSize / 2), dfSetPointMin));
-                                    aValuesMin.Add(new ObservablePoint(m_DataPoints[nGroupStart].Index + (nGroupSize / 2), dfValueMin));
+                                    aSetPointsMin.Add(new ObservablePoint(m_DataPoints[nGroupStart].Index + (ulong)(nGroupSize / 2), dfSetPointMin));
+                                    aValuesMin.Add(new ObservablePoint(m_DataPoints[nGroupStart].Index + (ulong)(nGroupSize / 2), dfValueMin));
                                 }
                             }
 

@@ -72,7 +72,7 @@ namespace ModuleControl.PkgBELBEFENProduction.UI
             int weekOfYear = getActWeekOfYear();
             int year = DateTime.Now.Year - 2000;
 
-            string filename = String.Format("Serial_{0,2}{1,2}.num" , year, weekOfYear);
+            string filename = String.Format("Serial_{0:D2}{1:D2}.num" , year, weekOfYear);
 
             string folder;
             if (System.Diagnostics.Debugger.IsAttached)
