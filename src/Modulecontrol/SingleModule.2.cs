@@ -9,16 +9,10 @@ using ModuleControl.PkgHardware;
 using ModuleControl.PkgBurstMode;
 using DataTypes;
 using System.Globalization;
-using ModuleControl.CAN.Bootloader;
-using ModuleControl.PkgSingleModuleDesignerCommandGenerator;
-using ModuleControl.PkgInitializationDesigner;
-using ModuleControl.PkgMiscellaneous;
-using ModuleControl.PkgHardware.PackageHardwareInterface;
 using System.Threading;
 using System.Threading.Tasks;
 using Modulecontrol;
 using LBSoft.IndustrialCtrls.Leds;
-using static ModuleControl.DictionaryCoE;
 
 namespace ModuleControl
 {
@@ -85,11 +79,11 @@ namespace ModuleControl
             data[5] = 0x00;
             data[6] = 0x00;
 
-            ((ModuleControl.Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived = false;
+            ((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived = false;
             itf.SendCANMessageByIndex(0, data, 7);
 
             // wait for the answer of the rebel encoder
-            while (!((ModuleControl.Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived)
+            while (!((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived)
             {
                 waitCount++;
                 if (waitCount > 2000)
@@ -98,11 +92,11 @@ namespace ModuleControl
                     _ThreadRebelReadCalibrationRunning = false;
                     return;
                 }
-                ((ModuleControl.Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived = false;
+                ((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived = false;
                 System.Threading.Thread.Sleep(1);
             }
 
-            ModuleControl.Hardware.HardwareProtocolCANV2 protocol = (ModuleControl.Hardware.HardwareProtocolCANV2)itf;
+            Hardware.HardwareProtocolCANV2 protocol = (Hardware.HardwareProtocolCANV2)itf;
             int rawOffset = (protocol.joints[0].Rebeldata[3] << 24) + (protocol.joints[0].Rebeldata[4] << 16) + (protocol.joints[0].Rebeldata[5] << 8) + protocol.joints[0].Rebeldata[6];
             double offset = rawOffset;
             offset /= 100.0;
@@ -163,11 +157,11 @@ namespace ModuleControl
             data[5] = 0x00;
             data[6] = 0x00;
 
-            ((ModuleControl.Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived = false;
+            ((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived = false;
             itf.SendCANMessageByIndex(0, data, 7);
 
             // wait for the answer of the rebel encoder
-            while (!((ModuleControl.Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived)
+            while (!((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived)
             {
                 waitCount++;
                 if (waitCount > 2000)
@@ -176,11 +170,11 @@ namespace ModuleControl
                     _ThreadRebelReadCalibrationRunning = false;
                     return;
                 }
-                ((ModuleControl.Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived = false;
+                ((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived = false;
                 System.Threading.Thread.Sleep(1);
             }
 
-            ModuleControl.Hardware.HardwareProtocolCANV2 protocol = (ModuleControl.Hardware.HardwareProtocolCANV2)itf;
+            Hardware.HardwareProtocolCANV2 protocol = (Hardware.HardwareProtocolCANV2)itf;
             int serialPart1 = protocol.joints[0].Rebeldata[3];
             int serialPart2 = protocol.joints[0].Rebeldata[4];
             int serialPart3 = protocol.joints[0].Rebeldata[5] << 8;
@@ -411,7 +405,7 @@ namespace ModuleControl
             }
             else
             {
-                if (itf.GetConnectionStatus() && (((ModuleControl.Hardware.HardwareProtocolCANV2)itf).joints[0].RebelHeartbeat == true))
+                if (itf.GetConnectionStatus() && (((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelHeartbeat == true))
                 {
                     LED_Rebel_Heartbeat.State = LBLed.LedState.On;
                 }
@@ -544,9 +538,9 @@ namespace ModuleControl
             lbDigitalMeterCurrentPos2.Value = (double)(float)positionIst;
 			if (itf != null)
             {
-				lbDigitalMeterCurrentRebelencPos.Value = (double)(float)(((ModuleControl.Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderPos);
+				lbDigitalMeterCurrentRebelencPos.Value = (double)(float)(((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderPos);
 
-				if ((float)(((ModuleControl.Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderPos) < 0)
+				if ((float)(((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderPos) < 0)
 				{
 					lbDigitalMeterCurrentRebelencPos.ForeColor = Color.Red;
 				}
@@ -831,19 +825,19 @@ namespace ModuleControl
                     string xmlName = @"..\..\..\BELBEFENSingleModuleInitialization.xml";
 
                     // Initialize the communication interface
-                    this.itf = new ModuleControl.Hardware.HardwareProtocolCANV2();
+                    this.itf = new Hardware.HardwareProtocolCANV2();
                     itf.Init("SingleModule", "SixAxisStandard", xmlName);
                     
 
                     // Configure the Interface to use CRI
-                    ((ModuleControl.Hardware.HardwareProtocolCANV2)itf).SetInterfaceCRI();
+                    ((Hardware.HardwareProtocolCANV2)itf).SetInterfaceCRI();
                     // overwrite IP address from text box
 
-                    ((ModuleControl.Hardware.HardwareInterfaceCRI)ModuleControl.Hardware.HardwareProtocolCANV2.hwInterface).IpAddress = this.tbIPAddress.Text;
+                    ((Hardware.HardwareInterfaceCRI)Hardware.HardwareProtocolCANV2.hwInterface).IpAddress = this.tbIPAddress.Text;
 
 
                     // Register the the changed Event
-                    ((ModuleControl.Hardware.HardwareProtocolCANV2)itf).ConnectionStatusChanged += OnConnectionStatusChanged;
+                    ((Hardware.HardwareProtocolCANV2)itf).ConnectionStatusChanged += OnConnectionStatusChanged;
 
                     log.Info("Connecting...");
 
@@ -891,11 +885,11 @@ namespace ModuleControl
                     string xmlName = @"..\..\..\BELBEFENSingleModuleInitialization.xml";
 
                     // Initialize the communication interface
-                    this.itf = new ModuleControl.Hardware.HardwareProtocolCANV2();
+                    this.itf = new Hardware.HardwareProtocolCANV2();
                     itf.Init("SingleModule", "SixAxisStandard", xmlName);
 
                     // Register the the changed Event
-                    ((ModuleControl.Hardware.HardwareProtocolCANV2)itf).ConnectionStatusChanged += OnConnectionStatusChanged;
+                    ((Hardware.HardwareProtocolCANV2)itf).ConnectionStatusChanged += OnConnectionStatusChanged;
 
                     log.Info("CAN Connecting...");
 
@@ -934,7 +928,7 @@ namespace ModuleControl
 
                     itf.Disconnect();
 
-                    ((ModuleControl.Hardware.HardwareProtocolCANV2)itf).ConnectionStatusChanged -= OnConnectionStatusChanged;
+                    ((Hardware.HardwareProtocolCANV2)itf).ConnectionStatusChanged -= OnConnectionStatusChanged;
                     itf = null;
 
                     labelRebelencoderFirmwareVersion.Text = "no Version";
@@ -1060,7 +1054,7 @@ namespace ModuleControl
         }
         #region getters/setters
 
-        internal ModuleControl.Hardware.HardwareProtocol ITF { get { return itf; } }
+        internal Hardware.HardwareProtocol ITF { get { return itf; } }
 
    
 		#endregion

@@ -1,16 +1,7 @@
 using LBSoft.IndustrialCtrls.Meters;
-using ModuleControl.Pkg_BurstMode;
 using ModuleControl.PkgBurstMode;
 using ModuleControl.PkgBELBEFENProduction.UI;
-using ModuleControl.PkgFirmwareV2.Structure;
-using ModuleControl.PkgHardware.Connection;
-using ModuleControl.PkgOldUI;
-using ModuleControl.PkgPureEthernet.Unused;
-using ModuleControl.PkgPureEthernet.UI;
-using ModuleControl.PkgPureEthernet.Usage;
-using ModuleControl.StreamReaders;
-using ModuleControl.ui;
-using ModuleControl.UserControls;
+using ModuleControl.PkgUserInterface;
 using Multimedia;
 using System;
 using System.ComponentModel;
@@ -25,18 +16,11 @@ using System.Threading.Tasks;
 using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Windows.Threading;
-using ModuleControl.PkgPureEthernetInterface.PkgUI;
-using ModuleControl.PkgPureEthernetInterface.PkgHardware.Connection;
 using LBSoft.IndustrialCtrls.Leds;
 using System.IO;
 using System.Windows.Forms.DataVisualization.Charting;
 using System.Xml.Linq;
-using ModuleControl.PkgCellSpecificControl.ModuleControl.PkgBELBEFENProduction.Calibration;
-using ModuleControl.PkgCellSpecificControlUI;
-using ModuleControl.PkgCellSpecificControl;
-using ModuleControl.PkgAutomation;
 using Timer = Multimedia.Timer;
-using ModuleControl.PkgBELBEFENProductionNew;
 
 namespace ModuleControl
 {
@@ -77,7 +61,7 @@ namespace ModuleControl
         private double avgCurrent = 0;
         private double avgCurrent10sec = 0;
 
-        public Hardware.HardwareProtocol itf = null;
+        public Hardware.HardwareProtocolCANV2 itf = null;
         private double lastPositionForSpeed = 0;
 
         private readonly TabPageFirmwareParameterV2 tpFirmwareParameterV2;

@@ -717,8 +717,8 @@ namespace ModuleControl
             setStatusLED(ErrorByte, 3, LED_ComWDT);
             setStatusLED(ErrorByte, 4, LED_PosLag);
             setStatusLED(ErrorByte, 5, LED_EncError);
-            setStatusLED(ErrorByte, 6, LED_DriverError);
-            setStatusLED(ErrorByte, 7, LED_OverCur);
+            setStatusLED(ErrorByte, 6, LED_OverCur);
+            setStatusLED(ErrorByte, 7, LED_DriverError);
 
             // Error color for the Outer status display
             if (ErrorByte == 0)

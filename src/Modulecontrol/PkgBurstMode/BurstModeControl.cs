@@ -256,7 +256,7 @@ namespace ModuleControl.PkgBurstMode
             ThreadPool.QueueUserWorkItem(a =>
             {
                 int i = 0;
-                while (i < newData.Count)
+                while (i < data.Count)
                 {
                     double avgSetPoint = 0;
                     double avgValue = 0;
