@@ -122,12 +122,14 @@ namespace ModuleControl.PkgUserInterface
         private void bUpdate_Click(object sender, RoutedEventArgs e)
         {
             int[] ids = MultiAxisCanIdSelector.ParseCanIdString(tbCanIds.Text, out bool isHex);
-            FWUpdate updater = CreateUpdater();
-            if (updater == null || ids.Length == 0)
+            if (ids.Length == 0)
             {
-                if (ids.Length == 0) log.Error("Firmware update: no CAN ID selected");
+                log.Error("Firmware update: no CAN ID selected");
                 return;
             }
+            FWUpdate updater = CreateUpdater();
+            if (updater == null)
+                return;
             bool backup = cbBackup.IsChecked == true;
             int source = cbParamSource.SelectedIndex;
             string paramFile = tbParamFile.Text;
@@ -167,8 +169,13 @@ namespace ModuleControl.PkgUserInterface
                     pif.WriteToFile(ref backupFile, saved, false);
                 }
 
-                HexFile hex = updater.selectHexFromString("HEX", "Generic");
-                if (!updater.UpdateFile.Contains("Generic", "HEX"))
+                // a .hex file serves every module; a .fw file holds one firmware per product and processor
+                HexFile hex;
+                if (updater.UpdateFile.Contains("Generic", "HEX"))
+                {
+                    hex = updater.selectHexFromString("HEX", "Generic");
+                }
+                else
                 {
                     string product = ProductCodeDictionary.getProductName(itf.GetProductCode(id));
                     string processor = itf.GetDeviceID(id, out bool inBootloader, true);
