@@ -108,6 +108,27 @@ namespace ModuleControl.Tests
         }
 
         [Fact]
+        public void VelocitySetPointsMoveTheModuleAndSetZeroResetsIt()
+        {
+            con.Itf.EnableMotor(true);
+            double[] actual = new double[1];
+            Func<double, double> drive = velocity =>
+            {
+                for (int i = 0; i < 15; i++) { con.Itf.SetVelocity(new[] { velocity }); Thread.Sleep(20); }
+                con.Itf.GetJoints(ref actual);
+                return actual[0];
+            };
+            double start = drive(0);
+            double forward = drive(30);
+            Assert.True(forward > start, $"{forward} after {start}");
+            Assert.True(drive(-30) < forward);
+
+            drive(0);
+            con.Itf.SetToZeroPos(0);
+            Assert.Equal(0, drive(0));
+        }
+
+        [Fact]
         public void AnErrorInTheStatusFrameHoldsTheSetPointsUntilReset()
         {
             con.Itf.EnableMotor(true);
