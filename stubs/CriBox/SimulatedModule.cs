@@ -5,7 +5,9 @@
  * supply voltage on B+3; a velocity set point moves the position for the time since the last one.
  * Commands 01 xx enable, disable, reset errors, set zero, reference, align, unlock, store and
  * restart. Parameters are read (0x96, reply on B+1) and written (0x94, ack on B+2; refused until
- * the EEPROM is unlocked) from a table whose parameter 0.1 holds the firmware version.
+ * the EEPROM is unlocked) from a table whose parameter 0.1 holds the firmware version; entries of
+ * index below 0x10 that were never written read as 0, like an erased EEPROM, and reading any other
+ * unknown entry is refused (07 00 00 67 on B+2).
  */
 using System;
 using System.Collections.Generic;
