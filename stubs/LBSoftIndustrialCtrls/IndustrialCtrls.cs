@@ -96,7 +96,7 @@ namespace LBSoft.IndustrialCtrls.Leds
             blinkTimer.Tick += (s, e) => { blinkOn = !blinkOn; Invalidate(); };
         }
 
-        public Color LedColor { get; set; } = Color.Red;
+        private static readonly Color LedColor = Color.Red;
 
         public LedState State
         {

@@ -111,7 +111,7 @@ namespace ModuleControl.PkgUserInterface
 
         private void bExpert_Click(object sender, RoutedEventArgs e)
         {
-            int[] ids = MultiAxisCanIdSelector.ParseCanIdString(tbCanIds.Text, out bool isHex);
+            int[] ids = MultiAxisCanIdSelector.ParseCanIdString(tbCanIds.Text, out _);
             FWUpdate updater = CreateUpdater();
             if (updater != null)
             {
@@ -121,7 +121,7 @@ namespace ModuleControl.PkgUserInterface
 
         private void bUpdate_Click(object sender, RoutedEventArgs e)
         {
-            int[] ids = MultiAxisCanIdSelector.ParseCanIdString(tbCanIds.Text, out bool isHex);
+            int[] ids = MultiAxisCanIdSelector.ParseCanIdString(tbCanIds.Text, out _);
             if (ids.Length == 0)
             {
                 log.Error("Firmware update: no CAN ID selected");
