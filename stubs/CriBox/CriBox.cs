@@ -2,13 +2,12 @@
  * Stand-in for the CRI box: a controller that bridges CAN over TCP for the modules behind it.
  * It listens on 127.0.0.1 (port 3920 unless given another), speaks the CRI framing
  * "CRISTART n <command> CRIEND", answers every ALIVEJOG with a status message and hands each
- * "CANBridge Msg" frame to one simulated module (SimulatedModule), whose replies go back as
- * "CANBridge Msg" frames. A plain stand-in: no bootloader and no Rebel encoder.
+ * "CANBridge Msg" frame to one simulated module (SimulatedModule), whose frames go back as
+ * "CANBridge Msg" frames. A serial port, when named, receives the module's burst-mode samples.
  *
- *   mono CriBox.exe [port]
+ *   mono CriBox.exe [port [burst serial port]]
  */
 using System;
-using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -24,17 +23,17 @@ namespace CriBox
 
         public SimulatedModule Module { get; }
 
-        public CriBox(int port = 3920, SimulatedModule module = null)
+        public CriBox(int port = 3920, string burstPort = null)
         {
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            Module = module ?? new SimulatedModule();
+            Module = new SimulatedModule(burstPort);
         }
 
         public static void Main(string[] args)
         {
             int port = args.Length > 0 ? int.Parse(args[0]) : 3920;
-            CriBox box = new CriBox(port);
+            CriBox box = new CriBox(port, args.Length > 1 ? args[1] : null);
             box.Start();
             Console.WriteLine("CRI box stand-in listening on 127.0.0.1:{0}; Ctrl+C ends it", port);
             Thread.Sleep(Timeout.Infinite);
@@ -81,13 +80,21 @@ namespace CriBox
                     byte[] bytes = Encoding.ASCII.GetBytes("CRISTART " + Interlocked.Increment(ref sendCnt) + " " + cmd + " CRIEND");
                     lock (sendLock)
                     {
-                        stream.Write(bytes, 0, bytes.Length);
+                        try
+                        {
+                            stream.Write(bytes, 0, bytes.Length);
+                        }
+                        catch (Exception e) when (e is System.IO.IOException || e is ObjectDisposedException)
+                        {
+                            // the host closed the connection; the module may still be sending
+                        }
                     }
                 };
                 Action<int, byte[]> sendCan = (id, data) =>
                     send("CANBridge Msg ID " + id + " Len " + data.Length + " Data " + string.Join(" ", Pad(data)) +
                          " 0 0 0 " + DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond);
 
+                Module.Sink = sendCan;
                 StringBuilder received = new StringBuilder();
                 byte[] buffer = new byte[4096];
                 try
@@ -103,7 +110,7 @@ namespace CriBox
                             int start = text.IndexOf("CRISTART", StringComparison.Ordinal);
                             if (start >= 0 && start < end)
                             {
-                                Handle(text.Substring(start, end - start).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries), send, sendCan);
+                                Handle(text.Substring(start, end - start).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries), send);
                             }
                             text = text.Substring(end + 6);
                         }
@@ -114,10 +121,11 @@ namespace CriBox
                 {
                     // the host closed the connection
                 }
+                if (Module.Sink == sendCan) Module.Sink = null;
             }
         }
 
-        private void Handle(string[] tok, Action<string> send, Action<int, byte[]> sendCan)
+        private void Handle(string[] tok, Action<string> send)
         {
             // tok: CRISTART n <command...>
             if (tok.Length < 3) return;
@@ -136,8 +144,7 @@ namespace CriBox
                 byte[] data = new byte[len];
                 for (int i = 0; i < len; i++)
                     data[i] = byte.Parse(tok[9 + i]);
-                foreach (KeyValuePair<int, byte[]> reply in Module.Receive(id, data))
-                    sendCan(reply.Key, reply.Value);
+                Module.Receive(id, data);
             }
         }
 

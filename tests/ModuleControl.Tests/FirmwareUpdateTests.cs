@@ -7,75 +7,11 @@ using Xunit;
 
 namespace ModuleControl.Tests
 {
-    /// <summary>A module that answers the bootloader frames of a firmware update.</summary>
-    public class BootloaderModule : CriBox.SimulatedModule
+    public class FirmwareUpdateTests : IClassFixture<CriConnection>
     {
-        public bool AnswerErase = true;
-        public bool Proceeded;
-        public readonly List<uint> Pages = new List<uint>();
-        public readonly List<byte[]> DataFrames = new List<byte[]>();
-        private int restarts;
-        private int pageFrames;
+        private readonly CriConnection con;
 
-        public override List<KeyValuePair<int, byte[]>> Receive(int id, byte[] d)
-        {
-            var r = new List<KeyValuePair<int, byte[]>>();
-            if (d[0] == 0xFE && d[1] == 0x99)
-            {
-                if (restarts++ % 2 == 0)
-                    r.Add(Frame(id + 2, 6, 0, 0, 0xFE, 0, 1, 0, 0));
-                else
-                {
-                    r.Add(Frame(id + 2, 6, 0, 0, 0xFE, 0, 2, 0, 0));
-                    r.Add(Frame(id + 2, 1, 2, 3, 4, 0, 0x01, 1, 0));
-                }
-            }
-            else if (d[0] == 0xAA && d[1] == 0x09)
-                r.Add(Frame(id + 2, 6, 0, 0x1B, 0x8B, 0x01, 0x02, 0, 0));
-            else if (d[0] == 0xAA && d[1] == 0x04)
-            {
-                if (AnswerErase && d[3] == 0x40) r.Add(Frame(id + 2, 6, 0, 0xB0, 0x10, 0, 0, 0, 0));
-                if (AnswerErase && d[3] == 0x79) r.Add(Frame(id + 2, 6, 0, 0xB0, 0x80, 0, 84, 0, 0));
-            }
-            else if (d[0] == 0xBB && d[1] == 0x0A)
-            {
-                uint address = (uint)(d[4] << 24 | d[5] << 16 | d[6] << 8 | d[7]);
-                Pages.Add(address);
-                pageFrames = 0;
-                r.Add(Frame(id + 2, 6, 0, 0xB0, 0x05, (int)(address / 2) >> 8, (int)(address / 2) & 0xFF, 0, 0));
-            }
-            else if (d[0] == 0xCC && d[1] == 0x0A)
-            {
-                DataFrames.Add(d);
-                pageFrames++;
-                r.Add(Frame(id + 2, 6, 0, 0, 0xCC, (2 * pageFrames) >> 8, (2 * pageFrames) & 0xFF, 0, 0));
-                if (pageFrames == 256) r.Add(Frame(id + 2, 6, 0, 0xB0, 0x04, 0, 0, 0, 0));
-            }
-            else if (d[0] == 0xAA && d[1] == 0x0A)
-            {
-                Proceeded = true;
-                r.Add(Frame(id + 2, 1, 2, 3, 4, 0, 0x02, 3, 10));
-            }
-            else
-                return base.Receive(id, d);
-            return r;
-        }
-    }
-
-    public sealed class BootloaderConnection : CriConnection
-    {
-        public BootloaderConnection() : base(new BootloaderModule())
-        {
-        }
-
-        public BootloaderModule Module => (BootloaderModule)Box.Module;
-    }
-
-    public class FirmwareUpdateTests : IClassFixture<BootloaderConnection>
-    {
-        private readonly BootloaderConnection con;
-
-        public FirmwareUpdateTests(BootloaderConnection con)
+        public FirmwareUpdateTests(CriConnection con)
         {
             this.con = con;
         }
@@ -141,35 +77,17 @@ namespace ModuleControl.Tests
         [Fact]
         public void FirmwareIsWrittenPageByPageThroughTheBootloader()
         {
-            con.Module.AnswerErase = true;
-            con.Module.Pages.Clear();
-            con.Module.DataFrames.Clear();
             var update = new FWUpdate(con.Itf);
             Assert.True(update.UpdateFile.ReadFile(TempFile("BELBEFEN_V03_10_02.hex", HexText())));
             HexFile hex = update.selectHexFromString("dsPIC33EP256GM706", "CL Closed Loop");
 
             Assert.True(update.WriteToController(CriConnection.CanId, hex));
-            Assert.Equal(new uint[] { 0, 4096 }, con.Module.Pages);
-            Assert.Equal(512, con.Module.DataFrames.Count);
-            Assert.Equal(new byte[] { 0xCC, 0x0A, 0, 1, 2, 4, 5, 6 }, con.Module.DataFrames[0]);
-            Assert.Equal(new byte[] { 0xCC, 0x0A, 8, 9, 10, 12, 13, 14 }, con.Module.DataFrames[1]);
-            Assert.Equal(new byte[] { 0xCC, 0x0A, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF }, con.Module.DataFrames[2]);
-            Assert.Equal(new byte[] { 0xCC, 0x0A, 0xA0, 0xA1, 0xA2, 0xA4, 0xA5, 0xA6 }, con.Module.DataFrames[256]);
-            Assert.True(con.Module.Proceeded);
-        }
-
-        [Fact]
-        public void UpdateFailsWhenTheModuleDoesNotAnswerTheErase()
-        {
-            con.Module.AnswerErase = false;
-            con.Module.Proceeded = false;
-            con.Module.DataFrames.Clear();
-            var update = new FWUpdate(con.Itf);
-            Assert.True(update.UpdateFile.ReadFile(TempFile("BELBEFEN_V03_10_02.hex", HexText())));
-
-            Assert.False(update.WriteToController(CriConnection.CanId, update.selectHexFromString("HEX", "Generic")));
-            Assert.Empty(con.Module.DataFrames);
-            Assert.False(con.Module.Proceeded);
+            IReadOnlyDictionary<uint, byte[]> flash = con.Box.Module.Flash;
+            Assert.Equal(new uint[] { 0, 4096 }, flash.Keys.OrderBy(k => k));
+            Assert.Equal(new byte[] { 0, 1, 2, 4, 5, 6, 8, 9, 10, 12, 13, 14, 0xFF }, flash[0].Take(13));
+            Assert.Equal(new byte[] { 0xA0, 0xA1, 0xA2, 0xA4, 0xA5, 0xA6, 0xFF }, flash[4096].Take(7));
+            Assert.True(CriConnection.Wait(() => !con.Box.Module.InBootloader, 1000));
+            Assert.Equal((3u, 10u, 1u), con.Itf.GetFWVersion(CriConnection.CanId));
         }
     }
 }

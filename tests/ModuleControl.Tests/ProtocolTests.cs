@@ -26,9 +26,9 @@ namespace ModuleControl.Tests
         {
         }
 
-        protected CriConnection(CriBox.SimulatedModule module)
+        protected CriConnection(string burstPort)
         {
-            Box = new CriBox.CriBox(3920, module);
+            Box = new CriBox.CriBox(3920, burstPort);
             Box.Start();
             Itf.Init("SingleModule", "SixAxisStandard", WriteRobotIni("PCANUSB"));
             Itf.SetInterfaceCRI();
