@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using Hardware;
 using Hardware.AmpParameter;
+using ModuleControl.PkgBurstMode;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -22,13 +23,9 @@ namespace ModuleControl.Tests
         public readonly CriBox.CriBox Box;
         public readonly HardwareProtocolCANV2 Itf = new HardwareProtocolCANV2();
 
-        public CriConnection() : this(null)
+        public CriConnection()
         {
-        }
-
-        protected CriConnection(string burstPort)
-        {
-            Box = new CriBox.CriBox(3920, burstPort);
+            Box = new CriBox.CriBox();
             Box.Start();
             Itf.Init("SingleModule", "SixAxisStandard", WriteRobotIni("PCANUSB"));
             Itf.SetInterfaceCRI();
@@ -168,6 +165,105 @@ namespace ModuleControl.Tests
             var lib = (ParameterVer2ObjectLibrary)pif;
             Assert.Equal(4096, lib.ReadFromJoint(CriConnection.CanId, 1, 0));
             Assert.True(CriConnection.Wait(() => con.Box.Module.StoredCount > stored, 1000));
+        }
+
+        [Fact]
+        public void TorqueAndPwmSetPointsGiveTheCurrentInTheStatus()
+        {
+            con.Itf.EnableMotor(true);
+            double[] current = null;
+            Assert.True(CriConnection.Wait(() => { con.Itf.SetTorque(new[] { 300.0 }); con.Itf.GetCurrent(out current); return current[0] != 0; }, 2000));
+            Assert.Equal(4800, current[0]);   // 2 x 300 per mille of the module's 8000 mA
+            Assert.True(CriConnection.Wait(() => { con.Itf.SetPWM(new[] { -250.0 }); con.Itf.GetCurrent(out current); return current[0] < 0; }, 2000));
+            Assert.Equal(-2000, current[0]);
+        }
+
+        /// <summary>Started and read back as the stand-alone tab does it, with GearScale 100.</summary>
+        [Fact]
+        public void StandAloneMotionRunsBetweenItsPositionsAndIsReadBack()
+        {
+            con.Itf.ResetError();
+            con.Itf.EnableMotor(true);
+            con.Itf.StartStandAloneMotion(10 * 100, 20 * 100, 50 * 100, 10 * 100, 2);
+            try
+            {
+                double[] actual = new double[1];
+                Func<double, bool> reaches = angle => CriConnection.Wait(() =>
+                {
+                    con.Itf.SetJoints(new[] { actual[0] });
+                    con.Itf.GetJoints(ref actual);
+                    return actual[0] == angle;
+                }, 3000);
+                Assert.True(reaches(10));
+                Assert.True(reaches(20));
+                Assert.True(reaches(10));
+
+                var values = new Dictionary<byte, int>();
+                HardwareInterface.ReceiveCallbackHandler handler = (id, length, d, time) =>
+                {
+                    if (id == CriConnection.CanId + 2 && d[0] == 6 && d[2] == 1)
+                        lock (values) values[d[3]] = d[4] << 24 | d[5] << 16 | d[6] << 8 | d[7];
+                };
+                con.Itf.InstallCanMessageHandler(handler);
+                foreach (byte value in new byte[] { 0x21, 0x22, 0x23, 0x24 })
+                    con.Itf.SendCANMessage(CriConnection.CanId, new byte[] { 1, value, 1, 0, 0, 0, 0, 0 }, 8);
+                bool all = CriConnection.Wait(() => { lock (values) return values.Count == 4; }, 2000);
+                con.Itf.RemoveCanMessageHandler(handler);
+                Assert.True(all);
+                Assert.Equal(new[] { 1000, 2000, 5000, 1000 }, new byte[] { 0x21, 0x22, 0x23, 0x24 }.Select(v => values[v]));
+            }
+            finally
+            {
+                con.Itf.EnableMotor(false);
+                con.Itf.StopStandAloneMotion();
+            }
+        }
+
+        /// <summary>No serial port here: the controller still switches burst mode off first and
+        /// takes the module's sample rate from its answer.</summary>
+        [Fact]
+        public void BurstModeControllerReadsTheModulesSampleRate()
+        {
+            IniFileSingleton.Instance.CanID = CriConnection.CanId;
+            using (var controller = new BurstModeController())
+            {
+                controller.StartListening(Path.Combine(Path.GetTempPath(), "mc-burst.csv"), "none", BurstModeType.Velocity);
+                Assert.True(CriConnection.Wait(() => controller.Frequency == 1000, 2000));
+                controller.StopListening();
+            }
+        }
+
+        /// <summary>Asked as the Rebel encoder tab asks: the answer is the 0xAE frame that the
+        /// protocol keeps in Rebeldata.</summary>
+        [Fact]
+        public void RebelEncoderAnswersOffsetSerialAndVersionAndSendsItsPosition()
+        {
+            Func<byte, byte[], byte[]> ask = (sub, value) =>
+            {
+                con.Itf.joints[0].RebelEncoderMSGReceived = false;
+                con.Itf.SendCANMessageByIndex(0, new byte[] { 1, 0xAE, sub, value[0], value[1], value[2], value[3] }, 7);
+                Assert.True(CriConnection.Wait(() => con.Itf.joints[0].RebelEncoderMSGReceived, 2000));
+                return con.Itf.joints[0].Rebeldata;
+            };
+            byte[] none = new byte[4];
+            byte[] data = ask(0x03, none);
+            Assert.Equal("21.7.1234", $"{data[3]}.{data[4]}.{(data[5] << 8) + data[6]}");
+            data = ask(0x02, none);
+            Assert.Equal((1, 4), (data[5], data[6]));
+
+            con.Itf.SendCANMessageByIndex(0, new byte[] { 1, 0xAE, 0xFD, 0xAA, 0x55, 0x66, 0xCC }, 7);
+            con.Itf.SendCANMessageByIndex(0, new byte[] { 1, 0xAE, 0xF1, 0xFF, 0xFF, 0xFB, 0x1E }, 7);   // -12.50
+            data = ask(0x01, none);
+            Assert.Equal(-12.5, ((data[3] << 24) + (data[4] << 16) + (data[5] << 8) + data[6]) / 100.0);
+
+            con.Itf.SetToZeroPos(0);
+            Assert.True(CriConnection.Wait(() => con.Itf.joints[0].RebelEncoderPos == -12.5, 2000));
+            bool beat = con.Itf.joints[0].RebelHeartbeat;
+            Assert.True(CriConnection.Wait(() => con.Itf.joints[0].RebelHeartbeat != beat, 1000));
+
+            con.Itf.SendCANMessageByIndex(0, new byte[] { 1, 0xAE, 0xF1, 0, 0, 0, 0 }, 7);   // locked: kept
+            data = ask(0x01, none);
+            Assert.Equal(-12.5, ((data[3] << 24) + (data[4] << 16) + (data[5] << 8) + data[6]) / 100.0);
         }
     }
 

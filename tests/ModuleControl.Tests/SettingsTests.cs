@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using ModuleControl;
 using ModuleControl.PkgHardware;
@@ -21,6 +22,8 @@ namespace ModuleControl.Tests
             Environment.CurrentDirectory = work;
             try
             {
+                // another test may have made the settings already: start afresh in this folder
+                typeof(IniFileSingleton).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
                 IniFileSingleton ini = IniFileSingleton.Instance;
                 string file = Path.Combine(root, "BELBEFENSingleModuleInitialization.xml");
                 Assert.True(File.Exists(file));
