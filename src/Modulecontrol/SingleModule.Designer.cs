@@ -403,6 +403,8 @@ namespace ModuleControl
             this.tabPageStart.Controls.Add(this.buttonGamingControllerConnect);
             this.tabPageStart.Name = "tabPageStart";
             this.tabPageStart.Padding = new System.Windows.Forms.Padding(3);
+            this.tabPageStart.Location = new System.Drawing.Point(4, 22);
+            this.tabPageStart.Size = new System.Drawing.Size(842, 534);
             this.tabPageStart.Text = "Start";
             this.tabPageStart.UseVisualStyleBackColor = true;
             // 
@@ -623,6 +625,8 @@ namespace ModuleControl
             this.Status.Controls.Add(this.BoxFirmwareVersion);
             this.Status.Name = "Status";
             this.Status.Padding = new System.Windows.Forms.Padding(3);
+            this.Status.Location = new System.Drawing.Point(4, 22);
+            this.Status.Size = new System.Drawing.Size(842, 534);
             this.Status.Text = "Status";
             this.Status.UseVisualStyleBackColor = true;
             // 
@@ -1011,6 +1015,8 @@ namespace ModuleControl
             this.tabPageStandAlone.Controls.Add(this.buttonStandAloneRead);
             this.tabPageStandAlone.Name = "tabPageStandAlone";
             this.tabPageStandAlone.Padding = new System.Windows.Forms.Padding(3);
+            this.tabPageStandAlone.Location = new System.Drawing.Point(4, 22);
+            this.tabPageStandAlone.Size = new System.Drawing.Size(842, 534);
             this.tabPageStandAlone.Text = "Stand alone";
             this.tabPageStandAlone.UseVisualStyleBackColor = true;
             // 
@@ -1119,6 +1125,8 @@ namespace ModuleControl
             this.tabPageFWParameterV2.Controls.Add(this.DataGridViewV2);
             this.tabPageFWParameterV2.Name = "tabPageFWParameterV2";
             this.tabPageFWParameterV2.Padding = new System.Windows.Forms.Padding(3);
+            this.tabPageFWParameterV2.Location = new System.Drawing.Point(4, 22);
+            this.tabPageFWParameterV2.Size = new System.Drawing.Size(842, 534);
             this.tabPageFWParameterV2.Text = "FW Parameter";
             this.tabPageFWParameterV2.UseVisualStyleBackColor = true;
             // 
@@ -1190,6 +1198,8 @@ namespace ModuleControl
             this.tabPageFWUpdate.Controls.Add(this.elhFirmwareUpdate);
             this.tabPageFWUpdate.Name = "tabPageFWUpdate";
             this.tabPageFWUpdate.Padding = new System.Windows.Forms.Padding(3);
+            this.tabPageFWUpdate.Location = new System.Drawing.Point(4, 22);
+            this.tabPageFWUpdate.Size = new System.Drawing.Size(842, 534);
             this.tabPageFWUpdate.Text = "Firmware update";
             this.tabPageFWUpdate.UseVisualStyleBackColor = true;
             // 
@@ -1215,6 +1225,8 @@ namespace ModuleControl
             this.RebelEncoder.Controls.Add(this.groupBox7);
             this.RebelEncoder.Name = "RebelEncoder";
             this.RebelEncoder.Padding = new System.Windows.Forms.Padding(3);
+            this.RebelEncoder.Location = new System.Drawing.Point(4, 22);
+            this.RebelEncoder.Size = new System.Drawing.Size(842, 534);
             this.RebelEncoder.Text = "Rebel encoder";
             this.RebelEncoder.UseVisualStyleBackColor = true;
             // 
@@ -1264,6 +1276,8 @@ namespace ModuleControl
             this.tableLayoutPanel1.Controls.Add(this.button_Rebel_Pos_Minus, 0, 0);
             this.tableLayoutPanel1.Controls.Add(this.button_Rebel_Pos_Plus, 1, 0);
             this.tableLayoutPanel1.ColumnCount = 2;
+            this.tableLayoutPanel1.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Percent, 50F));
+            this.tableLayoutPanel1.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Percent, 50F));
             this.tableLayoutPanel1.RowCount = 1;
             this.tableLayoutPanel1.Location = new System.Drawing.Point(12, 142);
             this.tableLayoutPanel1.Size = new System.Drawing.Size(100, 34);
@@ -1273,7 +1287,7 @@ namespace ModuleControl
             // 
             this.groupBox11.Controls.Add(this.lbDigitalMeterSetPointPos2);
             this.groupBox11.Location = new System.Drawing.Point(120, 12);
-            this.groupBox11.Size = new System.Drawing.Size(200, 70);
+            this.groupBox11.Size = new System.Drawing.Size(220, 70);
             this.groupBox11.Text = "Set point [°]";
             this.groupBox11.Name = "groupBox11";
             // 
@@ -1287,7 +1301,7 @@ namespace ModuleControl
             // 
             this.groupBox12.Controls.Add(this.lbDigitalMeterCurrentPos2);
             this.groupBox12.Location = new System.Drawing.Point(120, 90);
-            this.groupBox12.Size = new System.Drawing.Size(200, 70);
+            this.groupBox12.Size = new System.Drawing.Size(220, 70);
             this.groupBox12.Text = "Actual position [°]";
             this.groupBox12.Name = "groupBox12";
             // 
@@ -1301,7 +1315,7 @@ namespace ModuleControl
             // 
             this.groupBox16.Controls.Add(this.lbDigitalMeterCurrentRebelencPos);
             this.groupBox16.Location = new System.Drawing.Point(120, 168);
-            this.groupBox16.Size = new System.Drawing.Size(200, 70);
+            this.groupBox16.Size = new System.Drawing.Size(220, 70);
             this.groupBox16.Text = "Rebel encoder [°]";
             this.groupBox16.Name = "groupBox16";
             // 
@@ -1321,8 +1335,8 @@ namespace ModuleControl
             this.groupBox13.Controls.Add(this.buttonClearRebelLog);
             this.groupBox13.Controls.Add(this.progressRebelEncoder);
             this.groupBox13.Controls.Add(this.textBoxRebelKalibrierung);
-            this.groupBox13.Location = new System.Drawing.Point(330, 12);
-            this.groupBox13.Size = new System.Drawing.Size(500, 300);
+            this.groupBox13.Location = new System.Drawing.Point(346, 12);
+            this.groupBox13.Size = new System.Drawing.Size(484, 300);
             this.groupBox13.Text = "Calibration";
             this.groupBox13.Name = "groupBox13";
             // 
@@ -1380,7 +1394,7 @@ namespace ModuleControl
             // progressRebelEncoder
             // 
             this.progressRebelEncoder.Location = new System.Drawing.Point(8, 82);
-            this.progressRebelEncoder.Size = new System.Drawing.Size(484, 20);
+            this.progressRebelEncoder.Size = new System.Drawing.Size(468, 20);
             this.progressRebelEncoder.Name = "progressRebelEncoder";
             // 
             // textBoxRebelKalibrierung
@@ -1389,7 +1403,7 @@ namespace ModuleControl
             this.textBoxRebelKalibrierung.Multiline = true;
             this.textBoxRebelKalibrierung.ReadOnly = true;
             this.textBoxRebelKalibrierung.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
-            this.textBoxRebelKalibrierung.Size = new System.Drawing.Size(484, 184);
+            this.textBoxRebelKalibrierung.Size = new System.Drawing.Size(468, 184);
             this.textBoxRebelKalibrierung.Name = "textBoxRebelKalibrierung";
             // 
             // groupBox14
@@ -1506,6 +1520,8 @@ namespace ModuleControl
             this.m_BurstModeTabPage.Controls.Add(this.m_LayoutPanel);
             this.m_BurstModeTabPage.Name = "m_BurstModeTabPage";
             this.m_BurstModeTabPage.Padding = new System.Windows.Forms.Padding(3);
+            this.m_BurstModeTabPage.Location = new System.Drawing.Point(4, 22);
+            this.m_BurstModeTabPage.Size = new System.Drawing.Size(842, 534);
             this.m_BurstModeTabPage.Text = "Burst mode";
             this.m_BurstModeTabPage.UseVisualStyleBackColor = true;
             // 
@@ -1529,6 +1545,8 @@ namespace ModuleControl
             this.tabPageInternal.Controls.Add(this.groupBox8);
             this.tabPageInternal.Name = "tabPageInternal";
             this.tabPageInternal.Padding = new System.Windows.Forms.Padding(3);
+            this.tabPageInternal.Location = new System.Drawing.Point(4, 22);
+            this.tabPageInternal.Size = new System.Drawing.Size(842, 534);
             this.tabPageInternal.Text = "Internal";
             this.tabPageInternal.UseVisualStyleBackColor = true;
             // 

@@ -933,6 +933,7 @@ namespace ModuleControl
                 {
                     EncCalibrator.reset();
                 }
+                itf.CalibrateEncoder(0);
             }
         }
 

@@ -31,13 +31,14 @@ namespace ModuleControl.PkgUserInterface
 
         public void Initialize(SingleModule singleModule)
         {
-            module = singleModule;
             IniFileSingleton ini = IniFileSingleton.Instance;
             tbCanIds.Text = ini.FirmwareUpdateCanIDs;
             tbFirmwareFile.Text = ini.FirmwareUpdateHexFile;
             tbParamFile.Text = ini.FirmwareUpdateParamFile;
             cbBackup.IsChecked = ini.FirmwareUpdateCreateParamBackup;
             cbParamSource.SelectedIndex = ini.FirmwareUpdateParamSource >= 0 && ini.FirmwareUpdateParamSource < 2 ? ini.FirmwareUpdateParamSource : 2;
+            // set last: filling the controls above must not save them half filled
+            module = singleModule;
         }
 
         public void activateExpertMode()
@@ -158,6 +159,14 @@ namespace ModuleControl.PkgUserInterface
             try
             {
                 Dictionary<int, AmpParameterSet> saved = null;
+                Dictionary<int, AmpParameterSet> fromFile = null;
+                if (source == 1)
+                {
+                    // read before the firmware is written, so a wrong file stops the update first
+                    pif.ReadFromFile(paramFile, out fromFile);
+                    if (!fromFile.ContainsKey(id))
+                        throw new Exception($"the parameter file holds no parameters for 0x{id:X2}");
+                }
                 if (backup || source == 0)
                 {
                     module.bootloader_status = $"0x{id:X2}: reading parameters";
@@ -189,12 +198,8 @@ namespace ModuleControl.PkgUserInterface
                     throw new Exception("the firmware could not be written");
 
                 if (source == 1)
-                {
-                    pif.ReadFromFile(paramFile, out Dictionary<int, AmpParameterSet> fromFile);
-                    saved = fromFile.ContainsKey(id) ? new Dictionary<int, AmpParameterSet> { { id, fromFile[id] } } : null;
-                    if (saved == null)
-                        throw new Exception($"the parameter file holds no parameters for 0x{id:X2}");
-                }
+                    saved = new Dictionary<int, AmpParameterSet> { { id, fromFile[id] } };
+
                 if (source == 0 || source == 1)
                 {
                     module.bootloader_status = $"0x{id:X2}: writing parameters";

@@ -97,7 +97,8 @@ namespace ModuleControl.PkgBELBEFENProduction.UI
 
                     for (uint i = 0; i < nrOfEntries; i++)
                     {
-                        string line = String.Format("0{0:X5}{1:X4}000000{2:D2}{3:D2}0000", adress, i + 1, weekOfYear, year);
+                        // record type 00, the serial in the first two data bytes, low byte first
+                        string line = String.Format("0{0:X5}00{1:X2}{2:X2}0000{3:D2}{4:D2}0000", adress, (i + 1) & 0xFF, (i + 1) >> 8, weekOfYear, year);
                         uint checkSumLine = getCheckSum(line);
                         line += String.Format("{0:X2}", checkSumLine);
                         writer.WriteLine(":" + line);
