@@ -36,8 +36,8 @@ namespace CriBox
 {
     public class SimulatedModule
     {
-        public const uint FirmwareVersion = (3 << 16) | (10 << 8) | 1;   // v3.10.1
-        public const byte ProductCode = 0x02;                            // "CL Closed Loop"
+        private const uint FirmwareVersion = (3 << 16) | (10 << 8) | 1;   // v3.10.1
+        private const byte ProductCode = 0x02;                           // "CL Closed Loop"
         private const byte BootloaderProductCode = 0x01;                 // "BL Bootloader"
         private const int DeviceId = 0x1B8B, DeviceRevision = 0x0102;    // dsPIC33EP256GM706
         private const int BurstRate = 1000;                              // samples per second
