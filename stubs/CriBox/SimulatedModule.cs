@@ -39,6 +39,7 @@ namespace CriBox
         private const uint FirmwareVersion = (3 << 16) | (10 << 8) | 1;   // v3.10.1
         private const byte ProductCode = 0x02;                           // "CL Closed Loop"
         private const byte BootloaderProductCode = 0x01;                 // "BL Bootloader"
+        private const uint BootloaderVersion = (1 << 16) | (2 << 8);     // v1.2
         private const int DeviceId = 0x1B8B, DeviceRevision = 0x0102;    // dsPIC33EP256GM706
         private const int BurstRate = 1000;                              // samples per second
         private static readonly TimeSpan BootWait = TimeSpan.FromSeconds(6);
@@ -127,7 +128,6 @@ namespace CriBox
 
         private void Firmware(int id, byte[] d)
         {
-            double seconds = Math.Min((DateTime.Now - lastSetPoint).TotalSeconds, 0.5);
             switch (d[0])
             {
                 case 0x14:
@@ -138,6 +138,7 @@ namespace CriBox
                     AddStatus(id);
                     break;
                 case 0x25:
+                    double seconds = Math.Min((DateTime.Now - lastSetPoint).TotalSeconds, 0.5);
                     lastSetPoint = DateTime.Now;
                     velocitySetPoint = (short)(d[1] << 8 | d[2]);
                     current = 0;
@@ -172,7 +173,7 @@ namespace CriBox
                     }
                     break;
                 case 0xAA:
-                    if (d[1] == 0x09) Send(id + 2, 6, 0, DeviceId >> 8, DeviceId, DeviceRevision >> 8, DeviceRevision, 0, 1);
+                    if (d[1] == 0x09) DeviceIdReply(id, 1);
                     break;
                 case 0xFE:
                     if (d.Length < 3 || d[1] != 0x99 || d[2] != 0x77) break;
@@ -298,7 +299,7 @@ namespace CriBox
             bootDeadline = DateTime.MaxValue;
             if (d[0] == 0xAA && d.Length >= 4 && d[1] == 0x09)
             {
-                Send(id + 2, 6, 0, DeviceId >> 8, DeviceId, DeviceRevision >> 8, DeviceRevision, 0, 0);
+                DeviceIdReply(id, 0);
             }
             else if (d[0] == 0xAA && d.Length >= 4 && d[1] == 0x04 && d[3] == 0x40)
             {
@@ -316,7 +317,7 @@ namespace CriBox
             }
             else if (d[0] == 0x01 && d.Length >= 2 && d[1] == 0xCC)
             {
-                StartUpFrame(id, BootloaderProductCode, 1 << 16 | 2 << 8);
+                StartUpFrame(id, BootloaderProductCode, BootloaderVersion);
             }
             else if (d[0] == 0xBB && d.Length >= 8 && d[1] == 0x0A)
             {
@@ -351,7 +352,7 @@ namespace CriBox
             page = null;
             SetBurstMode(0);
             bootDeadline = DateTime.Now + BootWait;
-            StartUpFrame(id, BootloaderProductCode, 1 << 16 | 2 << 8);   // bootloader v1.2
+            StartUpFrame(id, BootloaderProductCode, BootloaderVersion);
         }
 
         private void StartFirmware(int id)
@@ -359,6 +360,12 @@ namespace CriBox
             inBootloader = false;
             bootDeadline = DateTime.MaxValue;
             StartUpFrame(id, ProductCode, FirmwareVersion);
+        }
+
+        /// <summary>Device ID and revision; the last byte is 0 in the bootloader.</summary>
+        private void DeviceIdReply(int id, int boot)
+        {
+            Send(id + 2, 6, 0, DeviceId >> 8, DeviceId, DeviceRevision >> 8, DeviceRevision, 0, boot);
         }
 
         /// <summary>Start-up frame: 01 02 03 04, reset flags (software reset), product code, major,
