@@ -825,8 +825,9 @@ namespace ModuleControl
                     string xmlName = @"..\..\..\BELBEFENSingleModuleInitialization.xml";
 
                     // Initialize the communication interface
-                    this.itf = new Hardware.HardwareProtocolCANV2();
-                    itf.Init("SingleModule", "SixAxisStandard", xmlName);
+                    var protocol = new Hardware.HardwareProtocolCANV2();
+                    protocol.Init("SingleModule", "SixAxisStandard", xmlName);
+                    this.itf = protocol;
                     
 
                     // Configure the Interface to use CRI
@@ -885,8 +886,9 @@ namespace ModuleControl
                     string xmlName = @"..\..\..\BELBEFENSingleModuleInitialization.xml";
 
                     // Initialize the communication interface
-                    this.itf = new Hardware.HardwareProtocolCANV2();
-                    itf.Init("SingleModule", "SixAxisStandard", xmlName);
+                    var protocol = new Hardware.HardwareProtocolCANV2();
+                    protocol.Init("SingleModule", "SixAxisStandard", xmlName);
+                    this.itf = protocol;
 
                     // Register the the changed Event
                     ((Hardware.HardwareProtocolCANV2)itf).ConnectionStatusChanged += OnConnectionStatusChanged;

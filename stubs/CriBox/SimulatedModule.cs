@@ -23,7 +23,7 @@
  *   other unknown entry is refused (07 00 00 67 on B+2).
  *
  * Bootloader (entered by FE 99 77 twice, or by 01 CF): device ID (AA 09, answered in the firmware
- * too), product code, erase (AA 04), page (BB 0A) with its 256 data frames (CC 0A) and their acks,
+ * too), erase (AA 04), page (BB 0A) with its 256 data frames (CC 0A) and their acks,
  * proceed (AA 0A). It keeps the pages it was sent. Anything else is refused (07 00 B0 07 00 EE).
  * Without a bootloader command within 6 s of its start it starts the firmware on its own.
  */
@@ -314,10 +314,6 @@ namespace CriBox
             else if (d[0] == 0xAA && d.Length >= 2 && d[1] == 0x0A)
             {
                 StartFirmware(id);
-            }
-            else if (d[0] == 0x01 && d.Length >= 2 && d[1] == 0xCC)
-            {
-                StartUpFrame(id, BootloaderProductCode, BootloaderVersion);
             }
             else if (d[0] == 0xBB && d.Length >= 8 && d[1] == 0x0A)
             {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Hardware;
 using ModuleControl.PkgHardware.CAN;
 using Xunit;
 
@@ -88,6 +89,21 @@ namespace ModuleControl.Tests
             Assert.Equal(new byte[] { 0xA0, 0xA1, 0xA2, 0xA4, 0xA5, 0xA6, 0xFF }, flash[4096].Take(7));
             Assert.True(CriConnection.Wait(() => !con.Box.Module.InBootloader, 1000));
             Assert.Equal((3u, 10u, 1u), con.Itf.GetFWVersion(CriConnection.CanId));
+        }
+
+        [Fact]
+        public void AModuleInItsBootloaderMustBeRestartedToGiveItsProductCode()
+        {
+            con.Itf.RestartDevice(CriConnection.CanId);
+            try
+            {
+                Assert.Throws<HardwareProtocolCANV2.RebootToTargetNeededException>(() => con.Itf.GetProductCode(CriConnection.CanId));
+            }
+            finally
+            {
+                con.Itf.RestartDevice(CriConnection.CanId, HardwareProtocolCANV2.RESTART_STATE.RESTART_COMPLETED_FIRMWARE);
+            }
+            Assert.Equal(2u, con.Itf.GetProductCode(CriConnection.CanId));
         }
     }
 }
