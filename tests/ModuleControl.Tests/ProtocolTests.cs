@@ -57,15 +57,18 @@ namespace ModuleControl.Tests
         }
 
         /// <summary>Sends the set point every 20 ms, as the main window's motion timer does, until
-        /// the decoded actual position reaches it.</summary>
+        /// the decoded actual position has matched it on ten successive set points, the window of
+        /// SetJoints' input filter, so the filter has settled on it.</summary>
         public bool MoveTo(double angle, int milliseconds = 3000)
         {
             double[] actual = new double[1];
+            int matches = 0;
             return Wait(() =>
             {
                 Itf.SetJoints(new[] { angle });
                 Itf.GetJoints(ref actual);
-                return Math.Abs(actual[0] - angle) < 1e-6;
+                matches = Math.Abs(actual[0] - angle) < 1e-6 ? matches + 1 : 0;
+                return matches >= 10;
             }, milliseconds);
         }
 
