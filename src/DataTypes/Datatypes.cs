@@ -41,7 +41,7 @@ namespace DataTypes
         }
 
         //constructor from position and orientation vector
-        public Matrix44(Vector3 xyz, Vector3 abc)
+        public Matrix44(Vector3 xyz, Vector3 abc) : this()
         {
             this.SetRotationABCDeg(abc);
             this.SetColumnVector(3, xyz);
@@ -136,7 +136,6 @@ namespace DataTypes
             Matrix44 temp = new Matrix44();
             int i, j;
             float sum;
-            //watch out to use transposed matrix mult
             for (j = 0; j < 4; j++)
             {
                 for (i = 0; i < 4; i++)
@@ -144,7 +143,7 @@ namespace DataTypes
                     sum = 0.0f;
                     for (int l = 0; l < 4; l++)
                     {
-                        sum = sum + a[l, i] * b[j, l];
+                        sum = sum + a[j, l] * b[l, i];
                     }
                     temp[j, i] = sum;
                 }
@@ -329,7 +328,16 @@ namespace DataTypes
             if (tr_tmp < -1.0) { tr_tmp = -1.0; }
             dangle = Math.Acos(tr_tmp);
             angle = dangle * rad2deg;
-            if (Math.Abs(angle) > 0.00001)
+            if (angle > 90.0 && Math.Sin(dangle) < 0.01)
+            {
+                //about 180 degrees: R + I is about 2 u u^T, take its largest column, the sign from the skew part
+                int k = (this[0, 0] >= this[1, 1] && this[0, 0] >= this[2, 2]) ? 0 : (this[1, 1] >= this[2, 2] ? 1 : 2);
+                axis = this.GetColumnVector(k);
+                axis[k] += 1.0f;
+                Vector3.Normalize(ref axis);
+                if (axis.x * (this[2, 1] - this[1, 2]) + axis.y * (this[0, 2] - this[2, 0]) + axis.z * (this[1, 0] - this[0, 1]) < 0) { axis = -axis; }
+            }
+            else if (Math.Abs(angle) > 0.00001)
             {
                 axis = new Vector3();
                 axis.x = (float)(this[2, 1] - this[1, 2]);
@@ -792,6 +800,7 @@ namespace DataTypes
                 up.x = 1.0f; up.y = 0.0f; up.z = 0.0f;
             }
             y = Cross(up, x);
+            Vector3.Normalize(ref y);
             up = Cross(x, y);
         }
 
