@@ -380,7 +380,7 @@ namespace Hardware
                     {
                         if (objLibrary[p].Index == 0 && objLibrary[p].SubIndex >= 0 && objLibrary[p].SubIndex < 3)
                         {
-                            objLibrary[p].FlagChanged = true;
+                            objLibrary[p].FlagChanged = false;
                             ++nd_cnt;
                         }
                     }
@@ -596,7 +596,7 @@ namespace Hardware
             /// <returns></returns>
             public override string ToStringXML()
             {
-                FwParameterV2 param = new FwParameterV2(Index, SubIndex, Name, ActualValue, Unit);
+                FwParameterV2 param = new FwParameterV2(Index, SubIndex, Name, ActualValue, Unit) { FlagMissing = FlagMissing };
                 return param.ToStringXML();
             }
         }

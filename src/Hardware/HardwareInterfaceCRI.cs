@@ -235,8 +235,8 @@ namespace Hardware
             }
 
             tthis.flagStopRequest = true;
-            tthis.IsConnected = false;
             tthis.RequestBridgeMode(false);
+            tthis.IsConnected = false;
 
             if (tthis.clientSocket != null)
                 tthis.clientSocket.Close();

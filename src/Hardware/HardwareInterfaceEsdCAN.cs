@@ -88,7 +88,10 @@ namespace Hardware
         m_ReadLoopThread = null;
       }
 
-      
+      // A port left open by an earlier Connect is closed and disposed first.
+      if ( m_CanPort != null )
+        Disconnect ();
+
       CanPortMode portmode = default ( CanPortMode );
       m_CanPort = new CanPort ( 0, portmode );
       try
@@ -118,7 +121,7 @@ namespace Hardware
       
       m_bRunning = true;
 
-      m_ReadLoopThread = new Thread ( new ParameterizedThreadStart ( ReadLoopEntryPoint ) );
+      m_ReadLoopThread = new Thread ( new ParameterizedThreadStart ( ReadLoopEntryPoint ) ) { IsBackground = true };
 
       m_ReadLoopThread.Start ( this );
 

@@ -93,7 +93,8 @@ namespace Hardware
             {
                 // try to use the desired handle and CAN baudrate
                 stsResult = PCANBasic.Initialize(m_PcanHandle, m_Baudrate, m_HwType, 100, 3);
-                stsResult = PCANBasic.Reset(m_PcanHandle);
+                if ((UInt32)stsResult == PCANBasic.PCAN_ERROR_OK)
+                    stsResult = PCANBasic.Reset(m_PcanHandle);
                 System.Threading.Thread.Sleep(200);
 
                 // check if it fails, the desired handle or any CAN baudrate are not available

@@ -225,7 +225,7 @@ namespace Hardware
             do
             {
                 ts = sw.Elapsed;
-            } while (ts.Milliseconds < ms);
+            } while (ts.TotalMilliseconds < ms);
             sw.Stop();
         }
 

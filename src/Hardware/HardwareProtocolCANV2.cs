@@ -3,8 +3,8 @@
  * joint table from XML, Connect creates the interface, and each SetJoints, SetVelocity, SetTorque
  * or SetPWM call sends one setpoint frame per joint to its base ID, then decodes that joint's
  * newest status frame from base ID + 1. Other replies use fixed offsets: +2 events and acks, +3
- * temperatures, +5 forces. flagAllMotorsEnabled gates every setpoint and is set whenever
- * DecodeErrorCode sees a zero code. Bootloader routines install a temporary receive handler, send
+ * temperatures, +5 forces. flagAllMotorsEnabled gates every setpoint and is set only while every
+ * joint's error code is zero. Bootloader routines install a temporary receive handler, send
  * a request and poll until the handler reports or a timeout passes.
  */
 using System;
@@ -84,7 +84,7 @@ namespace Hardware
         /// <summary>
         /// Gate for all setpoints: while false, SetJoints commands the measured position,
         /// SetVelocity, SetTorque and SetPWM send zero, and SetIO does nothing. Connect, Disconnect
-        /// and GetError clear it; DecodeErrorCode sets it on a zero code.
+        /// and GetError clear it; the cyclic methods set it once no joint reports an error.
         /// </summary>
         private bool flagAllMotorsEnabled;
         /// <summary>
@@ -280,7 +280,7 @@ namespace Hardware
                         log.InfoFormat("Stator Index Calibration value found {0}", nr);
                     }
 
-                    if (syncCode == 0xa2)
+                    if (syncCode == 0xa3)
                     {
                         log.InfoFormat("Stator Index Calibration finished {0}", nr);
                     }
@@ -546,11 +546,11 @@ namespace Hardware
                                 // The ID is parsed as int and cast to byte, so only its low 8 bits
                                 // are kept: 288 becomes 32.
                                 this.joints[i].messageID = (byte)int.Parse(attr);
-                                // GearScale and GearReduction are parsed with en-US rules, so the
-                                // decimal separator is '.'.
+                                // GearScale, GearReduction and GearZero are parsed with en-US rules, so
+                                // the decimal separator is '.'.
                                 this.joints[i].GearScale = double.Parse(reader.GetAttribute("GearScale"), new CultureInfo("en-US"));
                                 this.joints[i].GearReduction = double.Parse(reader.GetAttribute("GearReduction"), new CultureInfo("en-US"));
-                                this.joints[i].GearZero = double.Parse(reader.GetAttribute("GearZero"));
+                                this.joints[i].GearZero = double.Parse(reader.GetAttribute("GearZero"), new CultureInfo("en-US"));
                                 // Copies into the base class arrays; gearZero is truncated toward
                                 // zero, e.g. 499.7 → 499.
                                 this.gearRatio[i] = (float)this.joints[i].GearScale;
@@ -863,13 +863,10 @@ namespace Hardware
                 lstat += " - module dead";
                 sstat += " DEAD";
             }
-            // An empty result also sets flagAllMotorsEnabled, so the per-joint decodes in the
-            // cyclic methods enable setpoints as soon as one joint reports code 0.
             if (lstat.Equals(""))
             {
                 lstat = "no error";
                 sstat = "No Error";
-                this.flagAllMotorsEnabled = true;
             }
 
             longStatus = lstat;
@@ -1052,8 +1049,6 @@ namespace Hardware
                     {
 
                         joints[i].errorCode = canData[0];
-                        // Besides the short status, this call sets flagAllMotorsEnabled when this
-                        // joint's code is 0.
                         DecodeErrorCode(joints[i].errorCode, out longStat, out joints[i].status);
                         if (joints[i].errorCode == 0)
                         {
@@ -1136,6 +1131,8 @@ namespace Hardware
                     }
 
                 }
+                // Setpoints go out only while no joint reports an error.
+                this.flagAllMotorsEnabled = this.joints.All(j => j.errorCode == 0);
 
                 if (this.currentDump != null)
                 {
@@ -1306,13 +1303,13 @@ namespace Hardware
                         short current = (short)((256 * canData[5]) + canData[6]);
                         dIn = canData[7];
 
+                        this.posLast = joints[i].Position;
                         joints[i].Position = (double)((position - joints[i].GearZero) / joints[i].GearScale);
                         joints[i].Current = this.currentScale * current;
                         // Difference times 20 equals division by the 50 ms period; posLast holds
-                        // the previous decoded position of whichever joint came last.
+                        // this joint's previous decoded position.
                         double vel = (joints[i].Position - this.posLast) * 20; // aufteilen auf CAN Skalierung
                         joints[i].Velocity = vel; 
-                        this.posLast = joints[i].Position;
                         joints[i].DIn = dIn;
                         if (dIn > 127)
                             joints[i].flagCalibRequest = true;
@@ -1360,6 +1357,8 @@ namespace Hardware
                     }
 
                 }
+                // Setpoints go out only while no joint reports an error.
+                this.flagAllMotorsEnabled = this.joints.All(j => j.errorCode == 0);
 
                 if (this.currentDump != null)
                 {
@@ -1515,6 +1514,8 @@ namespace Hardware
 
                     }
                 }
+                // Setpoints go out only while no joint reports an error.
+                this.flagAllMotorsEnabled = this.joints.All(j => j.errorCode == 0);
 
                 this.slowCnt++;
                 if (this.slowCnt > 100)
@@ -1637,6 +1638,8 @@ namespace Hardware
 
                     }
                 }
+                // Setpoints go out only while no joint reports an error.
+                this.flagAllMotorsEnabled = this.joints.All(j => j.errorCode == 0);
                 this.slowCnt++;
                 if (this.slowCnt > 100)
                 {
@@ -2417,7 +2420,7 @@ namespace Hardware
                     log.Debug(internal_message);
                     (uint major, uint minor, uint micro) = GetFWVersion(CANid);
                     string fw_info = $"Firmware version on CAN id 0x{CANid:X2} is v{major:2}.{minor:2}.{micro:2}";
-                    log.Debug(internal_message);
+                    log.Debug(fw_info);
                     if (major <= 3 && minor <= 3)
                     {
                         DeviceIdCode = 0x1B4B;

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Hardware;
 using Hardware.AmpParameter;
 using ModuleControl.PkgBurstMode;
@@ -146,6 +148,49 @@ namespace ModuleControl.Tests
 
             con.Itf.EnableMotor(false);
             Assert.True(CriConnection.Wait(() => { con.Itf.SetJoints(new[] { 30.0 }); return con.Itf.GetErrorShort() == " MNE"; }, 2000));
+        }
+
+        /// <summary>A second protocol on the fixture's connection: joint 0 at the module, joint 1
+        /// as given. The simulated module answers at every ID below 0xFF.</summary>
+        private static HardwareProtocolCANV2 TwoJoints(string joint1)
+        {
+            string file = Path.Combine(Path.GetTempPath(), "mc-robot2-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(file,
+                "<IniFile><BusConfiguration Protocol=\"CPRCANV2\" CycleTimeMS=\"50\" Type=\"CRI\"><Joints NrOfJoints=\"2\"/>" +
+                "<Joint0 ID=\"24\" GearScale=\"100\" GearZero=\"0\" GearReduction=\"50\"/><Joint1 " + joint1 + "/></BusConfiguration></IniFile>");
+            var itf = new HardwareProtocolCANV2();
+            itf.Init("SingleModule", "SixAxisStandard", file);
+            return itf;
+        }
+
+        [Fact]
+        public void AJointWithoutAnswerHoldsTheSetPointsOfAllJoints()
+        {
+            con.Itf.EnableMotor(true);
+            Assert.True(con.MoveTo(0));
+            // joint 1's status would come on 0x100, which the box does not pass on
+            HardwareProtocolCANV2 two = TwoJoints("ID=\"255\" GearScale=\"100\" GearZero=\"0\" GearReduction=\"50\"");
+            for (int i = 0; i < 20; i++) { two.SetJoints(new[] { 12.5, 12.5 }); Thread.Sleep(20); }
+            Assert.Equal(0, con.Box.Module.Position);
+            Assert.Equal("Status:  - module dead", two.GetError());
+        }
+
+        [Fact]
+        public void EachJointIsReadAndDecodedOnItsOwn()
+        {
+            con.Itf.EnableMotor(true);
+            Assert.True(con.MoveTo(5));
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            HardwareProtocolCANV2 two;
+            try { two = TwoJoints("ID=\"16\" GearScale=\"50\" GearZero=\"99.5\" GearReduction=\"50\""); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+            Assert.Equal(99.5, two.joints[1].GearZero);
+
+            for (int i = 0; i < 10; i++) { two.SetVelocity(new[] { 0.0, 0.0 }); Thread.Sleep(20); }
+            Assert.Equal((5.0, 8.01), (two.joints[0].Position, two.joints[1].Position));
+            Assert.Equal((0.0, 0.0), (two.joints[0].Velocity, two.joints[1].Velocity));
+            Assert.True(Task.Run(() => two.wait(1000)).Wait(3000), "a wait of a second never ends");
         }
 
         [Fact]

@@ -242,7 +242,7 @@ namespace Hardware.AmpParameter
                     int failed_index = (callbackdata[4] << 8) | callbackdata[5];
                     int failed_subindex = (callbackdata[6] << 8) | callbackdata[7];
 
-                    log.DebugFormat("Message from joint with ID 0x{2}: Failed to read parameter with index {0:X} and subindex {1:X}", index, subindex, id.ToString("X2"));
+                    log.DebugFormat("Message from joint with ID 0x{2}: Failed to read parameter with index {0:X} and subindex {1:X}", failed_index, failed_subindex, id.ToString("X2"));
                 }
             };
 
@@ -444,7 +444,7 @@ namespace Hardware.AmpParameter
                         {
                             log.ErrorFormat("Could not write FW parameter to module with ID 0x{0}: EEPROM not unlocked", (canMsgId - 2).ToString("X2"));
                         }
-                        else if (WriteReceiveIndex == index && WriteReceiveSubIndex == subindex)
+                        else if (WriteReceiveIndex == failed_index && WriteReceiveSubIndex == failed_subindex)
                         {
                             log.ErrorFormat("Could not write FW parameter {1}.{2} to module with ID 0x{0}: EEPROM not unlocked", (canMsgId - 2).ToString("X2"), failed_index, failed_subindex);
                         }
