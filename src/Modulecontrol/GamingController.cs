@@ -70,7 +70,7 @@ namespace ModuleControl
             {
                 if (isConnected())
                 {
-                    actState = controller.GetState();
+                    actState = controller?.GetState() ?? actState;
                 }
                 else
                 {
@@ -91,7 +91,7 @@ namespace ModuleControl
         {
             if (isConnected())
             {
-                controller.SetVibration(v);
+                controller?.SetVibration(v);
             }
         }
 

@@ -37,7 +37,7 @@ namespace ModuleControl
         /// </summary>
         public string filename = @"..\..\..\BELBEFENSingleModuleInitialization.xml";
         /// <summary>
-        /// Written as the CycleTimeMS attribute of BusConfiguration.
+        /// Read from and written as the CycleTimeMS attribute of BusConfiguration.
         /// </summary>
         public int cycleTime = 50;
         /// <summary>
@@ -147,6 +147,7 @@ namespace ModuleControl
                         if (file.Name == "BusConfiguration")
                         {
                             protocol = file.GetAttribute("Protocol");
+                            cycleTime = Int32.Parse(file.GetAttribute("CycleTimeMS"));
                             adapterType = file.GetAttribute("Type");
                             // ComPort and BaudRate are read only for RS232; for other adapters
                             // those fields keep their current values.
@@ -159,11 +160,10 @@ namespace ModuleControl
                         else if (file.Name == "Joint0")
                         {
                             canid = Int32.Parse(file.GetAttribute("ID"));
-                            // GearScale uses en-US both here and in WriteFile, so "100.5" parses
-                            // the same on any machine; the numbers read without a culture use the
-                            // current culture, matching how WriteFile formats them.
+                            // The gear numbers use en-US both here and in WriteFile, as the protocol
+                            // reads them, so "100.5" parses the same on any machine.
                             gearScale = double.Parse(file.GetAttribute("GearScale"), new CultureInfo("en-US"));
-                            gearZero = double.Parse(file.GetAttribute("GearZero"));
+                            gearZero = double.Parse(file.GetAttribute("GearZero"), new CultureInfo("en-US"));
                             gearReduction = double.Parse(file.GetAttribute("GearReduction"), new CultureInfo("en-US"));
                         }
 
@@ -246,9 +246,9 @@ namespace ModuleControl
                 file.WriteLine(output);
                 output = "   <Joints NrOfJoints=\"1\"/>";
                 file.WriteLine(output);
-                // GearScale is formatted with en-US to match ReadFile; the other numbers use the
+                // The gear numbers are formatted with en-US to match ReadFile; the others use the
                 // current culture.
-                output = "   <Joint0 ID=\"" + canid + "\" GearScale=\"" + gearScale.ToString(new CultureInfo("en-US")) + "\" GearZero=\"" + gearZero + "\" GearReduction=\"" + gearReduction + "\"/>";
+                output = "   <Joint0 ID=\"" + canid + "\" GearScale=\"" + gearScale.ToString(new CultureInfo("en-US")) + "\" GearZero=\"" + gearZero.ToString(new CultureInfo("en-US")) + "\" GearReduction=\"" + gearReduction.ToString(new CultureInfo("en-US")) + "\"/>";
                 file.WriteLine(output);
                 output = "</BusConfiguration>";
                 file.WriteLine(output);

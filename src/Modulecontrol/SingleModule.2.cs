@@ -630,7 +630,7 @@ namespace ModuleControl
 				// calculate actual velocity
 				double tMotion = (double)(0.001 * TimerMotion.Period);
 
-                velocityIst = (1.0 * (double)(positionSoll - positionLast)) / tMotion; 
+                velocityIst = (1.0 * (double)(positionIst - positionLastIst)) / tMotion; 
 
                 itf.GetCurrent(out currentArray);
   
@@ -725,7 +725,7 @@ namespace ModuleControl
             }
             catch (Exception ex)
             {
-                log.DebugFormat("Error in Changing GearScale: {0}", ex.Message);
+                log.ErrorFormat("Error in Changing GearScale: {0}", ex.Message);
             }
         }
 
@@ -747,7 +747,7 @@ namespace ModuleControl
             }
             catch (Exception ex)
             {
-                log.DebugFormat("Error in Changing GearScale: {0}", ex.Message);
+                log.ErrorFormat("Error in Changing GearScale: {0}", ex.Message);
             }
         }
 

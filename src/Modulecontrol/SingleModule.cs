@@ -320,13 +320,13 @@ namespace ModuleControl
 
         private void handleLB_RB()
         {
-            if (actState.Buttons == SharpDX.XInput.GamepadButtonFlags.LeftShoulder && lastState.Buttons != SharpDX.XInput.GamepadButtonFlags.LeftShoulder)
+            if (actState.Buttons == SharpDX.XInput.GamepadButtonFlags.LeftShoulder && lastState.Buttons != SharpDX.XInput.GamepadButtonFlags.LeftShoulder && comboBoxCANID1.SelectedIndex < comboBoxCANID1.Items.Count - 1)
             {
                 comboBoxCANID1.SelectedIndex += 1;
                 log.DebugFormat("LeftShoulder pressed");
             }
 
-            if (actState.Buttons == SharpDX.XInput.GamepadButtonFlags.RightShoulder && lastState.Buttons != SharpDX.XInput.GamepadButtonFlags.RightShoulder)
+            if (actState.Buttons == SharpDX.XInput.GamepadButtonFlags.RightShoulder && lastState.Buttons != SharpDX.XInput.GamepadButtonFlags.RightShoulder && comboBoxCANID1.SelectedIndex > 0)
             {
                 comboBoxCANID1.SelectedIndex -= 1;
                 log.DebugFormat("RightShoulder pressed");
@@ -486,6 +486,7 @@ namespace ModuleControl
                 {
                     itf.ResetError();
                     log.ErrorFormat("Rebelencoder calibration terminated! - axis fault");
+                    _ThreadRebelCalibrationRunning = false;
                     return;
                 }
 
@@ -519,6 +520,7 @@ namespace ModuleControl
                         _ThreadRebelCalibrationRunning = false;
                         return;
                     }
+                    Thread.Sleep(1);
                 }
 
                 ((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived = false;
@@ -608,7 +610,7 @@ namespace ModuleControl
             if (itf == null)
             {
                 log.Error("CAN Interface not connected - abort!");
-                _ThreadRebelCalibrationRunning = false;
+                _ThreadRebelReadCalibrationRunning = false;
                 return;
             }
 
@@ -649,7 +651,6 @@ namespace ModuleControl
                         _ThreadRebelReadCalibrationRunning = false;
                         return;
                     }
-                    ((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived = false;
                     Thread.Sleep(1);
                 }
                 int gelA = (((Hardware.HardwareProtocolCANV2)itf).joints[0].Rebeldata[3] << 8) + (((Hardware.HardwareProtocolCANV2)itf).joints[0].Rebeldata[4]);
@@ -908,7 +909,11 @@ namespace ModuleControl
                 return;
             }
 
-            double value = Convert.ToDouble(textBoxRebelencoderOffset.Text);
+            if (!double.TryParse(textBoxRebelencoderOffset.Text, out double value))
+            {
+                log.ErrorFormat("Rebelencoder offset is not a number!");
+                return;
+            }
             if (value > 180)
             {
                 log.ErrorFormat("Rebelencoder offset to big [-180.0 180.0]!");

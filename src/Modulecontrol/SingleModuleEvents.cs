@@ -305,7 +305,7 @@ namespace ModuleControl
                     log.Error(exc.Message);
                 }
 
-                if ((FWVersion.Item1 < 3) && (FWVersion.Item2 < 9))
+                if ((FWVersion.Item1 < 3) || (FWVersion.Item1 == 3 && FWVersion.Item2 < 9))
                 {
                     log.Error("Firmwareversion incompatible! Update Firmware!");
                     return;
@@ -359,6 +359,7 @@ namespace ModuleControl
                 catch (Exception)
                 {
                     log.ErrorFormat("ERROR in startin StandAlone: Cannot read parameter!");
+                    return;
                 }
 
 

@@ -248,7 +248,7 @@ namespace ModuleControl
                 if (selectedRow < Grid.Rows.Count && selectedCol < Grid.Columns.Count)
                 {
                     Grid.CurrentCell = Grid.Rows[selectedRow].Cells[selectedCol];
-                    Grid.FirstDisplayedScrollingRowIndex = firstRow;
+                    Grid.FirstDisplayedScrollingRowIndex = Math.Min(firstRow, Grid.Rows.Count - 1);
                 }
             }
 

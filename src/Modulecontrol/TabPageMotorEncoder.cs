@@ -118,8 +118,6 @@ namespace ModuleControl
         public void OnShowTab()
         {
             flagTabActive = true;
-            // Resetting cnt here makes the next incoming sample the new x origin.
-            cnt = 0;
 
             series1.Points.Clear();
             series2.Points.Clear();

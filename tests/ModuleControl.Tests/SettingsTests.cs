@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using ModuleControl;
 using ModuleControl.PkgHardware;
@@ -19,6 +21,7 @@ namespace ModuleControl.Tests
             string work = Path.Combine(root, "a", "b", "c");
             Directory.CreateDirectory(work);
             string old = Environment.CurrentDirectory;
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
             Environment.CurrentDirectory = work;
             try
             {
@@ -36,15 +39,24 @@ namespace ModuleControl.Tests
                 Assert.Equal(new[] { 0x28 }, changes);
 
                 ini.gearScale = 1443.555;
+                ini.gearZero = 499.7;
+                ini.gearReduction = 50.5;
+                ini.cycleTime = 20;
                 ini.FirmwareUpdateCanIDs = "16;24";
                 ini.FirmwareUpdateParamSource = 2;
                 ini.StandaloneModePos1 = -45;
+                // on a machine whose decimal separator is a comma
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
                 ini.WriteFile();
 
                 var copy = new IniFileSingleton();
                 copy.ReadFile(copy.filename);
                 Assert.Equal(0x28, copy.CanID);
-                Assert.Equal(1443.555, copy.gearScale);
+                Assert.Equal((1443.555, 499.7, 50.5), (copy.gearScale, copy.gearZero, copy.gearReduction));
+                Assert.Equal(20, copy.cycleTime);
+                var itf = new Hardware.HardwareProtocolCANV2();   // as Connect reads the same file
+                itf.Init("SingleModule", "SixAxisStandard", copy.filename);
+                Assert.Equal((1443.555, 499.7, 50.5), (itf.joints[0].GearScale, itf.joints[0].GearZero, itf.joints[0].GearReduction));
                 Assert.Equal("16;24", copy.FirmwareUpdateCanIDs);
                 Assert.Equal(2, copy.FirmwareUpdateParamSource);
                 Assert.True(copy.FirmwareUpdateCreateParamBackup);
@@ -52,6 +64,7 @@ namespace ModuleControl.Tests
             }
             finally
             {
+                Thread.CurrentThread.CurrentCulture = culture;
                 Environment.CurrentDirectory = old;
                 Directory.Delete(root, true);
             }

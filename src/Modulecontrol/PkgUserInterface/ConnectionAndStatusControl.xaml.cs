@@ -91,9 +91,9 @@ namespace ModuleControl.PkgUserInterface
                 // again.
                 UpdatingCanId = true;
                 int canId;
-                // Substring(2) drops the first two characters before parsing; if TryParse fails,
+                // Substring(2) drops the "0x" before the hex digits are parsed; if TryParse fails,
                 // CanID stays as it was.
-                if (Int32.TryParse(this.cbCanId.SelectedValue.ToString().Substring(2), out canId))
+                if (Int32.TryParse(this.cbCanId.SelectedValue.ToString().Substring(2), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out canId))
                 {
                     IniFileSingleton.Instance.CanID = canId;
                 }

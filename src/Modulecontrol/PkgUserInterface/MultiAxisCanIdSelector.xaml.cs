@@ -23,7 +23,7 @@ namespace ModuleControl.PkgUserInterface
 
         public static int[] ParseCanIdString(string canIdString, out bool isHexadecimal)
         {
-            var idStrings = canIdString.Split(',');
+            var idStrings = canIdString.Split(',').Select(s => s.Trim()).ToArray();
             var idList = new HashSet<int>();
 
             // CAN IDs are normally expressed as hexadecimals in OWL.
