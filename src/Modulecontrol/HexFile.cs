@@ -89,6 +89,7 @@ namespace ModuleControl
             {
                 log.Error("Hex file loading not successful: Error maybe on line "+HexFileLines);
                 log.Debug("Exception: "+ ex);
+                MemPages.Clear(); // an incomplete image must not pass Check
             }
             finally
             {
@@ -202,7 +203,7 @@ namespace ModuleControl
         {
             while (MemPages.Count() <= Nr)
             {
-                MemPages.Add(new dsPIC33EMemoryPage((uint)(2048 * Nr)));
+                MemPages.Add(new dsPIC33EMemoryPage((uint)(2048 * MemPages.Count())));
             }
         }
     }

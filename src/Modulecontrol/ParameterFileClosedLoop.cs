@@ -5,7 +5,7 @@
  * the last group and asks the user to pick a group when there are several. WriteParameterFile
  * makes up a file name when none is given, writes a fixed header and wraps each set in a Joint0
  * element, leaving the entries to WriteParameterSet. All three methods catch and log their
- * exceptions instead of throwing them.
+ * exceptions instead of throwing them; a file that cannot be read gives an empty list.
  */
 using System;
 using System.Collections.Generic;
@@ -51,11 +51,11 @@ namespace ModuleControl
             // With no resolver the reader does not fetch external DTDs or entities that the file
             // refers to.
             r.XmlResolver = null;
-            // MoveToContent positions the reader on the root element, so the first Read moves
-            // inside it and the root itself never reaches the switch.
-            r.MoveToContent();
             try
             {
+                // MoveToContent positions the reader on the root element, so the first Read moves
+                // inside it and the root itself never reaches the switch.
+                r.MoveToContent();
                 while (r.Read())
                 {
                     switch (r.NodeType)
@@ -136,9 +136,10 @@ namespace ModuleControl
             }
             catch (Exception e)
             {
-                // After an error the method returns whatever paramList held at that moment: empty
-                // before the first Joint, otherwise the entries read so far for the latest axis.
+                // After an error nothing read so far is returned: the list is empty.
+                r.Close();
                 dict.Clear();
+                paramList = new List<FwParameterV2>();
                 log.ErrorFormat("Failed to read parameter file: {0}", e.Message);
             }
             return paramList;

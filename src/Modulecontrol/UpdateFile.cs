@@ -73,6 +73,7 @@ namespace ModuleControl
 
         private bool ReadFW(string filename)
         {
+            Reinit();
             {
                 string[] temp = filename.Split('\\');
                 string name = temp[temp.Length - 1];

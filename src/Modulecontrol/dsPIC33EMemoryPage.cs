@@ -68,7 +68,7 @@ namespace ModuleControl
             }
             else
             {
-                for (int i = 0; i < (pageSize / 16); i++)
+                for (int i = 0; i < (4 * pageSize / 16); i++)
                 {
                     s += (baseAddress + i * 16).ToString("X4") + " ";
                     for (int k = 0; k < 16; k++)

@@ -73,10 +73,6 @@ namespace LiveCharts.Wpf
         public Visibility Visibility { get; set; }
     }
 
-    public class VerticalLineSeries : LineSeries
-    {
-    }
-
     public class Axis
     {
         public string Title { get; set; }

@@ -58,6 +58,10 @@ namespace ModuleControl.Tests
             Assert.Equal(Enumerable.Range(0, 16).Select(i => (byte)i), hex.MemPages[0].data.Take(16));
             Assert.Equal(0xFF, hex.MemPages[0].data[16]);
             Assert.Equal(Enumerable.Range(0xA0, 8).Select(i => (byte)i), hex.MemPages[2].data.Take(8));
+
+            var broken = new HexFile();   // a record that is not hex: nothing of the file may pass
+            broken.ReadFile(TempFile("BELBEFEN_V03_10_02.hex", Record(0, 0, 1, 2, 3, 4) + "\n:04001000ZZ\n" + Record(0, 1) + "\n"));
+            Assert.False(broken.Check());
         }
 
         [Fact]
@@ -67,7 +71,10 @@ namespace ModuleControl.Tests
                         "<Firmware Type=\"HEX\" Product=\"2\" Processor=\"dsPIC33EP256GM706\" Version=\"3.10.2\">" + HexText() + "</Firmware>" +
                         "</Updates></UpdateFile>";
             var update = new FWUpdate(con.Itf);
-            Assert.True(update.UpdateFile.ReadFile(TempFile("BELBEFEN.fw", fw)));
+            Assert.True(update.UpdateFile.ReadFile(TempFile("BELBEFEN_V03_10_02.hex", HexText())));
+            string file = TempFile("BELBEFEN.fw", fw);
+            Assert.True(update.UpdateFile.ReadFile(file));   // in place of the .hex file
+            Assert.True(update.UpdateFile.ReadFile(file));
             HexFile hex = update.selectHexFromString("dsPIC33EP256GM706", ProductCodeDictionary.getProductName(2));
             Assert.NotNull(hex);
             Assert.Equal((3u, 10u, 2u), hex.TargetFWVersion);

@@ -68,7 +68,7 @@ namespace ModuleControl.PkgBELBEFENProduction
                         if(can_data[7] == 0)
                         {
                             momentaryDirection = EncoderCalibrationDirection.Backward;
-                            endPoint = BitConverter.ToInt16(can_data.Skip(3).Take(2).Reverse().ToArray(), 0);
+                            endPoint = BitConverter.ToInt16(can_data.Skip(5).Take(2).Reverse().ToArray(), 0);
                         }
                         else if(can_data[7] == 1) 
                         {

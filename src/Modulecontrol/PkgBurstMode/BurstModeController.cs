@@ -301,7 +301,7 @@ namespace ModuleControl.PkgBurstMode
                 m_ConnectionMutex.ReleaseMutex();
                 // Raised after the mutex is released, so handlers can call StartListening or
                 // StopListening without blocking.
-                ChangeListening?.Invoke(true);
+                ChangeListening?.Invoke(m_bKeepCommunicating);
             }
         }
 

@@ -30,7 +30,7 @@ namespace ModuleControl.PkgBurstMode
         LineSeries m_SeriesValueMin = new LineSeries();
         LineSeries m_SeriesValueMax = new LineSeries();
         LineSeries m_SeriesSetPointMin = new LineSeries();
-        LineSeries m_SeriesSetPointMax = new VerticalLineSeries();
+        LineSeries m_SeriesSetPointMax = new LineSeries();
 
         private void PopulateData()
         {
@@ -196,6 +196,12 @@ namespace ModuleControl.PkgBurstMode
 
                             m_SeriesValue.Values.AddRange(aValues);
                             m_SeriesSetPoint.Values.AddRange(aSetPoints);
+
+                            m_SeriesValueMin.Values.AddRange(aValuesMin);
+                            m_SeriesValueMax.Values.AddRange(aValuesMax);
+
+                            m_SeriesSetPointMin.Values.AddRange(aSetPointsMin);
+                            m_SeriesSetPointMax.Values.AddRange(aSetPointsMax);
                         }
                     }
                     finally
