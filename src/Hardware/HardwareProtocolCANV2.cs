@@ -141,9 +141,6 @@ namespace Hardware
         /// </summary>
         private long cycleTimeInTics = 500000; // time in 100ns
 
-        // remember Posoition Value for Velocity estimation
-        private double posLast;
-
         /// <summary>
         /// Holds the erase handshake between EraseDevice, which polls state, and OnCanMessage,
         /// which the interface calls for every received frame.
@@ -1303,12 +1300,11 @@ namespace Hardware
                         short current = (short)((256 * canData[5]) + canData[6]);
                         dIn = canData[7];
 
-                        this.posLast = joints[i].Position;
+                        double oldValue = joints[i].Position;
                         joints[i].Position = (double)((position - joints[i].GearZero) / joints[i].GearScale);
                         joints[i].Current = this.currentScale * current;
-                        // Difference times 20 equals division by the 50 ms period; posLast holds
-                        // this joint's previous decoded position.
-                        double vel = (joints[i].Position - this.posLast) * 20; // aufteilen auf CAN Skalierung
+                        // Difference times 20 equals division by the 50 ms period.
+                        double vel = (joints[i].Position - oldValue) * 20; // aufteilen auf CAN Skalierung
                         joints[i].Velocity = vel; 
                         joints[i].DIn = dIn;
                         if (dIn > 127)

@@ -622,7 +622,6 @@ namespace ModuleControl
             {
                 itf.GetJoints(ref positionIstArray);
 
-                positionLast = positionSoll;
                 positionLastIst = positionIst;
                 positionIst = positionIstArray[0];
                 positionIstTime = System.DateTime.Now;

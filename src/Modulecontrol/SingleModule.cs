@@ -48,7 +48,6 @@ namespace ModuleControl
         private double positionSoll = 0;
         private double positionSollRebel = 0;
         private double positionIst = 0;
-        private double positionLast = 0;
         private double positionLastIst = 0;
         private double velocitySoll = 0;
         private double velocityIst = 0;
