@@ -37,13 +37,14 @@ namespace ModuleControl.Tests
             Assert.True(Wait(() => Itf.GetConnectionStatus(), 5000), "not connected to the CRI stand-in");
         }
 
-        public static string WriteRobotIni(string type)
+        /// <summary>A joint table with joint 0 at 0x10 and, when given, joint 1 with these attributes.</summary>
+        public static string WriteRobotIni(string type, string joint1 = null)
         {
             string file = Path.Combine(Path.GetTempPath(), "mc-robot-" + Guid.NewGuid().ToString("N") + ".xml");
             File.WriteAllText(file,
                 "<IniFile><BusConfiguration Protocol=\"CPRCANV2\" CycleTimeMS=\"50\" Type=\"" + type + "\">" +
-                "<Joints NrOfJoints=\"1\"/><Joint0 ID=\"16\" GearScale=\"100\" GearZero=\"0\" GearReduction=\"50\"/>" +
-                "</BusConfiguration></IniFile>");
+                "<Joints NrOfJoints=\"" + (joint1 == null ? 1 : 2) + "\"/><Joint0 ID=\"16\" GearScale=\"100\" GearZero=\"0\" GearReduction=\"50\"/>" +
+                (joint1 == null ? "" : "<Joint1 " + joint1 + "/>") + "</BusConfiguration></IniFile>");
             return file;
         }
 
@@ -150,16 +151,13 @@ namespace ModuleControl.Tests
             Assert.True(CriConnection.Wait(() => { con.Itf.SetJoints(new[] { 30.0 }); return con.Itf.GetErrorShort() == " MNE"; }, 2000));
         }
 
-        /// <summary>A second protocol on the fixture's connection: joint 0 at the module, joint 1
-        /// as given. The simulated module answers at every ID below 0xFF.</summary>
+        /// <summary>A second protocol on the fixture's connection (type CRI keeps its interface):
+        /// joint 0 at the module, joint 1 as given. The simulated module answers at every ID below
+        /// 0xFF.</summary>
         private static HardwareProtocolCANV2 TwoJoints(string joint1)
         {
-            string file = Path.Combine(Path.GetTempPath(), "mc-robot2-" + Guid.NewGuid().ToString("N") + ".xml");
-            File.WriteAllText(file,
-                "<IniFile><BusConfiguration Protocol=\"CPRCANV2\" CycleTimeMS=\"50\" Type=\"CRI\"><Joints NrOfJoints=\"2\"/>" +
-                "<Joint0 ID=\"24\" GearScale=\"100\" GearZero=\"0\" GearReduction=\"50\"/><Joint1 " + joint1 + "/></BusConfiguration></IniFile>");
             var itf = new HardwareProtocolCANV2();
-            itf.Init("SingleModule", "SixAxisStandard", file);
+            itf.Init("SingleModule", "SixAxisStandard", CriConnection.WriteRobotIni("CRI", joint1));
             return itf;
         }
 
