@@ -88,7 +88,7 @@ namespace Hardware
 
         }
 
-        public virtual void SetPWM(double[] jointTorques)
+        public virtual void SetPWM(double[] jointPWM)
         {
         
         }

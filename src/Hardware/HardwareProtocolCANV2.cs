@@ -28,10 +28,9 @@ namespace Hardware
         public static HardwareInterface hwInterface { get; private set; }
 
         /// <summary>
-        /// The new static field hides the base class logger, so messages from this class are tagged
-        /// with this type.
+        /// Messages from this class are tagged with this type.
         /// </summary>
-        public new static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+        public static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         /// <summary>
         /// Digital output byte per joint, built bit by bit in SetIO and sent as byte 7 of each
@@ -961,7 +960,7 @@ namespace Hardware
             for (int i = 0; i < this.nrOfJoints; i++)
             {
                 // Each target passes through that joint's averaging filter before scaling.
-                motorPosition[i] = (double) this.inputFilter[i].GetNewAverage(axesFromRobotState[i]);
+                motorPosition[i] = this.inputFilter[i].GetNewAverage(axesFromRobotState[i]);
             }
 
             byte[] canData = new byte[8];
@@ -1059,7 +1058,7 @@ namespace Hardware
                         // Status frame layout: byte 0 error bits, bytes 1–4 position, bytes 5–6
                         // signed current, byte 7 digital inputs; e.g. current bytes 0xFF, 0x38 →
                         // -200.
-                        position = (int)(canData[1] * 256 * 65536) + canData[2] * 65536 + canData[3] * 256 + canData[4];
+                        position = canData[1] * 256 * 65536 + canData[2] * 65536 + canData[3] * 256 + canData[4];
                         short current = (short)((256 * canData[5]) + canData[6]);
                         dIn = canData[7];
 
@@ -1071,11 +1070,11 @@ namespace Hardware
 
                         double oldValue = joints[i].Position;
                         // Inverse of the scaling in the send loop: (10500 - 500) / 1000 = 10.0.
-                        joints[i].Position = (double)((position - joints[i].GearZero) / joints[i].GearScale);
-                        joints[i].Current = (double)(this.currentScale * current);
+                        joints[i].Position = (position - joints[i].GearZero) / joints[i].GearScale;
+                        joints[i].Current = this.currentScale * current;
                         // Velocity assumes exactly 50 ms since the last read: 10.0 → 10.5 gives 10
                         // per second.
-                        joints[i].Velocity = (double)(joints[i].Position - oldValue) / (0.050);
+                        joints[i].Velocity = (joints[i].Position - oldValue) / 0.050;
                         joints[i].DIn = dIn;
                         // Input bit 7 raises the calibration request and bit 3 the zero contact
                         // flag.
@@ -1296,12 +1295,12 @@ namespace Hardware
                             joints[i].motorEnabled = 0;
                         }
 
-                        position = (int)(canData[1] * 256 * 65536) + canData[2] * 65536 + canData[3] * 256 + canData[4];
+                        position = canData[1] * 256 * 65536 + canData[2] * 65536 + canData[3] * 256 + canData[4];
                         short current = (short)((256 * canData[5]) + canData[6]);
                         dIn = canData[7];
 
                         double oldValue = joints[i].Position;
-                        joints[i].Position = (double)((position - joints[i].GearZero) / joints[i].GearScale);
+                        joints[i].Position = (position - joints[i].GearZero) / joints[i].GearScale;
                         joints[i].Current = this.currentScale * current;
                         // Difference times 20 equals division by the 50 ms period.
                         double vel = (joints[i].Position - oldValue) * 20; // aufteilen auf CAN Skalierung
@@ -1432,10 +1431,10 @@ namespace Hardware
                     canData[0] = 0x16;
                     // Cast to short truncates toward zero (12.9 → 12); sent big-endian in bytes
                     // 1–2 with the timestamp in byte 3.
-                    short tvel = (short)desired;
+                    short ttorque = (short)desired;
 
-                    canData[2] = (byte)((tvel) & 0xff);		  // low byte 
-                    canData[1] = (byte)((tvel >> 8) & 0xff);   // high byte
+                    canData[2] = (byte)((ttorque) & 0xff);		  // low byte 
+                    canData[1] = (byte)((ttorque >> 8) & 0xff);   // high byte
                     canData[3] = timeStamp++;
                     int length = 4;
                     hwInterface.WriteCAN(id, canData, length, false);
@@ -1469,7 +1468,7 @@ namespace Hardware
                             joints[i].motorEnabled = 0;
                         }
 
-                        position = (int)(canData[1] * 256 * 65536) + canData[2] * 65536 + canData[3] * 256 + canData[4];
+                        position = canData[1] * 256 * 65536 + canData[2] * 65536 + canData[3] * 256 + canData[4];
                         short current = (short)((256 * canData[5]) + canData[6]);
                         dIn = canData[7];
 
@@ -1479,8 +1478,8 @@ namespace Hardware
 
                         // Read-back here updates position, current and inputs only; velocity and
                         // the calibration and contact flags keep their old values.
-                        joints[i].Position = (double)((position - joints[i].GearZero) / joints[i].GearScale);
-                        joints[i].Current = (double)(this.currentScale * current);
+                        joints[i].Position = (position - joints[i].GearZero) / joints[i].GearScale;
+                        joints[i].Current = this.currentScale * current;
                         joints[i].DIn = dIn;
 
                         flagWroteErrorOnce = false;
@@ -1561,10 +1560,10 @@ namespace Hardware
                     int id = this.joints[i].messageID;
                     // Same four-byte layout as the torque frame, with command 0x17.
                     canData[0] = 0x17;
-                    short tvel = (short)desired;
+                    short tpwm = (short)desired;
 
-                    canData[2] = (byte)((tvel) & 0xff);		  // low byte 
-                    canData[1] = (byte)((tvel >> 8) & 0xff);   // high byte
+                    canData[2] = (byte)((tpwm) & 0xff);		  // low byte 
+                    canData[1] = (byte)((tpwm >> 8) & 0xff);   // high byte
                     canData[3] = timeStamp++;
                     int length = 4;
                     hwInterface.WriteCAN(id, canData, length, false);
@@ -1598,12 +1597,12 @@ namespace Hardware
                             joints[i].motorEnabled = 0;
                         }
 
-                        position = (int)(canData[1] * 256 * 65536) + canData[2] * 65536 + canData[3] * 256 + canData[4];
+                        position = canData[1] * 256 * 65536 + canData[2] * 65536 + canData[3] * 256 + canData[4];
                         short current = (short)((256 * canData[5]) + canData[6]);
                         dIn = canData[7];
 
-                        joints[i].Position = (double)((position - joints[i].GearZero) / joints[i].GearScale);
-                        joints[i].Current = (double)(this.currentScale * current);
+                        joints[i].Position = (position - joints[i].GearZero) / joints[i].GearScale;
+                        joints[i].Current = this.currentScale * current;
                         joints[i].DIn = dIn;
 
 
@@ -2239,20 +2238,10 @@ namespace Hardware
         {
             // Builds the fixed 8-byte frame and sends it with the final WriteCAN flag set, then
             // waits 100 ms.
-            byte[] can_ack_erase = new byte[8]
-                { 0xAA, 0x0A, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 }; ;
+            byte[] can_msg_proceed_request = { 0xAA, 0x0A, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };    // proceed to target command
             int can_msg_length = 8;
 
-            can_ack_erase[0] = 0xAA;
-            can_ack_erase[1] = 0x0A;
-            can_ack_erase[2] = 0x00;    // proceed to target command
-            can_ack_erase[3] = 0x00;
-            can_ack_erase[4] = 0x00;
-            can_ack_erase[5] = 0x00;
-            can_ack_erase[6] = 0x00;
-            can_ack_erase[7] = 0x00;
-
-            hwInterface.WriteCAN(CANid, can_ack_erase, can_msg_length, true);
+            hwInterface.WriteCAN(CANid, can_msg_proceed_request, can_msg_length, true);
             System.Threading.Thread.Sleep(100);
         }
 
@@ -2756,8 +2745,7 @@ namespace Hardware
                     {
                         if (syncCode == 0xB004)
                         {
-                            string msg3 = $"MemPage write at 0x{memPage:X} unsuccessful with {numErrors} errors! MemPage corrupted!";
-                            not_veryfied_exception = new Exception(msg3);
+                            not_veryfied_exception = new Exception($"MemPage write at 0x{memPage:X} unsuccessful with {numErrors} errors! MemPage corrupted!");
                         }
                     }
                 }
