@@ -100,21 +100,21 @@ namespace Hardware
         /// <summary>
         /// Send a CAN message
         /// </summary>
-        public override void WriteCAN(int id, byte[] data2,  int nrOfBytes, bool waitForAnswer)
+        public override void WriteCAN(int id, byte[] data,  int nrOfBytes, bool waitForAnswer)
         {
-            byte[] data = new byte[8];
+            byte[] paddedData = new byte[8];
             for (int i = 0; i < 8; i++)
             {
                 if (i < nrOfBytes)
-                    data[i] = data2[i];
+                    paddedData[i] = data[i];
                 else
-                    data[i] = 0;
+                    paddedData[i] = 0;
             }
 
             if (IsConnected && !flagStopRequest)
             {
-                string msg = "CANBridge Msg ID " + id + " Len " + nrOfBytes + " Data " + data[0] + " " + data[1] + " " + data[2] + " " + data[3] +
-                                                                                        " " + data[4] + " " + data[5] + " " + data[6] + " " + data[7];
+                string msg = "CANBridge Msg ID " + id + " Len " + nrOfBytes + " Data " + paddedData[0] + " " + paddedData[1] + " " + paddedData[2] + " " + paddedData[3] +
+                                                                                        " " + paddedData[4] + " " + paddedData[5] + " " + paddedData[6] + " " + paddedData[7];
                 SendCommand(msg);
             }
         }
@@ -286,19 +286,15 @@ namespace Hardware
 
                 while (remaining_msg.Contains("CRIEND"))
                 {
-                    int ConstraintMsgStart = remaining_msg.IndexOf("CRISTART");
+                    int current_msg_start = remaining_msg.IndexOf("CRISTART");
 
-                    int ConstraintMsgLength = remaining_msg.IndexOf("CRIEND") + 6 - ConstraintMsgStart; // 6 = length of CRIEND
+                    int current_msg_length = remaining_msg.IndexOf("CRIEND") + 6 - current_msg_start; // 6 = length of CRIEND
 
                     // cut out current message
-                    string current_msg = remaining_msg.Substring(0, ConstraintMsgLength);
-
-                    int totallength = remaining_msg.Length;
+                    string current_msg = remaining_msg.Substring(0, current_msg_length);
 
                     // cut current message out of total message
-                    remaining_msg = remaining_msg.Remove(0, ConstraintMsgLength);
-
-                    int totallength2 = remaining_msg.Length;
+                    remaining_msg = remaining_msg.Remove(0, current_msg_length);
 
                     string[] msgTok = current_msg.Split(' ');
 

@@ -19,7 +19,7 @@ namespace Hardware
         {
             IsConnected = false;
 
-            for (int i = 0; i < 2048; i++)
+            for (int i = 0; i < msgBuffer.Length; i++)
             {
                 msgBuffer[i] = new CanMessage();
                 msgBuffer[i].data = new byte[8];
