@@ -516,7 +516,7 @@ namespace DataTypes
             for (int j = 0; j < 4; j++)
                 for (int i = 0; i < 4; i++)
                 {
-                    temp[4 * j + i] = (float)(this[i, j]);
+                    temp[4 * j + i] = this[i, j];
                 }
             temp[15] = 1.0f;
             return temp;
@@ -557,7 +557,7 @@ namespace DataTypes
         digitalIn = new bool[maxIOs];
         digitalOut = new bool[maxIOs];
         handAxis = new Vector3();
-        handAxis.x = 0; handAxis.x = 0; handAxis.x = 0;
+        handAxis.x = 0; handAxis.y = 0; handAxis.z = 0;
         flagSensorOn = false;
     }
     public RobotState(RobotState orig)
@@ -592,7 +592,7 @@ namespace DataTypes
     }
     public RobotState(Vector3 p)
     {
-        mat = new Matrix44(); mat[0, 3] = (float)p.x; mat[1, 3] = (float)p.y; mat[2, 3] = (float)p.z;
+        mat = new Matrix44(); mat[0, 3] = p.x; mat[1, 3] = p.y; mat[2, 3] = p.z;
         axis = new double[maxAxes];
         digitalIn = new bool[maxIOs];
         digitalOut = new bool[maxIOs];
@@ -604,7 +604,7 @@ namespace DataTypes
     public RobotState(Vector3 t, Vector3 o)
     {
         mat = new Matrix44();
-        mat[0, 3] = (float)t.x; mat[1, 3] = (float)t.y; mat[2, 3] = (float)t.z;
+        mat[0, 3] = t.x; mat[1, 3] = t.y; mat[2, 3] = t.z;
         A = o.x; B = o.y; C = o.z;
         mat.ABCToMatrix(o.x, o.y, o.z);
         axis = new double[maxAxes];
