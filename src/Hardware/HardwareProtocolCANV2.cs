@@ -39,7 +39,7 @@ namespace Hardware
         /// </summary>
         private int[] dOutSoll = new int[16];
         /// <summary>
-        /// GetFrequency returns this while connected; the shown code only ever sets it to 0.
+        /// GetFrequency returns this while connected; it is only ever set to 0.
         /// </summary>
         private double frequency;
 
