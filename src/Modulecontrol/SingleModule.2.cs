@@ -79,11 +79,11 @@ namespace ModuleControl
             data[5] = 0x00;
             data[6] = 0x00;
 
-            ((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived = false;
+            itf.joints[0].RebelEncoderMSGReceived = false;
             itf.SendCANMessageByIndex(0, data, 7);
 
             // wait for the answer of the rebel encoder
-            while (!((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived)
+            while (!itf.joints[0].RebelEncoderMSGReceived)
             {
                 waitCount++;
                 if (waitCount > 2000)
@@ -92,12 +92,11 @@ namespace ModuleControl
                     _ThreadRebelReadCalibrationRunning = false;
                     return;
                 }
-                ((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived = false;
+                itf.joints[0].RebelEncoderMSGReceived = false;
                 System.Threading.Thread.Sleep(1);
             }
 
-            Hardware.HardwareProtocolCANV2 protocol = (Hardware.HardwareProtocolCANV2)itf;
-            int rawOffset = (protocol.joints[0].Rebeldata[3] << 24) + (protocol.joints[0].Rebeldata[4] << 16) + (protocol.joints[0].Rebeldata[5] << 8) + protocol.joints[0].Rebeldata[6];
+            int rawOffset = (itf.joints[0].Rebeldata[3] << 24) + (itf.joints[0].Rebeldata[4] << 16) + (itf.joints[0].Rebeldata[5] << 8) + itf.joints[0].Rebeldata[6];
             double offset = rawOffset;
             offset /= 100.0;
             writeToRebelOffsetLabel(offset);
@@ -157,11 +156,11 @@ namespace ModuleControl
             data[5] = 0x00;
             data[6] = 0x00;
 
-            ((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived = false;
+            itf.joints[0].RebelEncoderMSGReceived = false;
             itf.SendCANMessageByIndex(0, data, 7);
 
             // wait for the answer of the rebel encoder
-            while (!((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived)
+            while (!itf.joints[0].RebelEncoderMSGReceived)
             {
                 waitCount++;
                 if (waitCount > 2000)
@@ -170,15 +169,14 @@ namespace ModuleControl
                     _ThreadRebelReadCalibrationRunning = false;
                     return;
                 }
-                ((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived = false;
+                itf.joints[0].RebelEncoderMSGReceived = false;
                 System.Threading.Thread.Sleep(1);
             }
 
-            Hardware.HardwareProtocolCANV2 protocol = (Hardware.HardwareProtocolCANV2)itf;
-            int serialPart1 = protocol.joints[0].Rebeldata[3];
-            int serialPart2 = protocol.joints[0].Rebeldata[4];
-            int serialPart3 = protocol.joints[0].Rebeldata[5] << 8;
-            serialPart3 += protocol.joints[0].Rebeldata[6];
+            int serialPart1 = itf.joints[0].Rebeldata[3];
+            int serialPart2 = itf.joints[0].Rebeldata[4];
+            int serialPart3 = itf.joints[0].Rebeldata[5] << 8;
+            serialPart3 += itf.joints[0].Rebeldata[6];
             string serial = String.Format("{0}.{1}.{2}", serialPart1, serialPart2, serialPart3);
             writeToRebelSerialLabel(serial);
         }
@@ -405,7 +403,7 @@ namespace ModuleControl
             }
             else
             {
-                if (itf.GetConnectionStatus() && (((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelHeartbeat == true))
+                if (itf.GetConnectionStatus() && (itf.joints[0].RebelHeartbeat == true))
                 {
                     LED_Rebel_Heartbeat.State = LBLed.LedState.On;
                 }
@@ -489,7 +487,7 @@ namespace ModuleControl
             {
                 TimerUICnt = 0;
 
-                double velocity = (double)(positionIst - lastPositionForSpeed);
+                double velocity = positionIst - lastPositionForSpeed;
                 lastPositionForSpeed = positionIst;
 
                 TimeSpan ts = positionIstTime - lastTimeForSpeed;
@@ -538,9 +536,9 @@ namespace ModuleControl
             lbDigitalMeterCurrentPos2.Value = (double)(float)positionIst;
 			if (itf != null)
             {
-				lbDigitalMeterCurrentRebelencPos.Value = (double)(float)(((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderPos);
+				lbDigitalMeterCurrentRebelencPos.Value = (double)(float)(itf.joints[0].RebelEncoderPos);
 
-				if ((float)(((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderPos) < 0)
+				if ((float)(itf.joints[0].RebelEncoderPos) < 0)
 				{
 					lbDigitalMeterCurrentRebelencPos.ForeColor = Color.Red;
 				}
@@ -627,9 +625,9 @@ namespace ModuleControl
                 positionIstTime = System.DateTime.Now;
 
 				// calculate actual velocity
-				double tMotion = (double)(0.001 * TimerMotion.Period);
+				double tMotion = 0.001 * TimerMotion.Period;
 
-                velocityIst = (1.0 * (double)(positionIst - positionLastIst)) / tMotion; 
+                velocityIst = (positionIst - positionLastIst) / tMotion; 
 
                 itf.GetCurrent(out currentArray);
   
@@ -830,14 +828,14 @@ namespace ModuleControl
                     
 
                     // Configure the Interface to use CRI
-                    ((Hardware.HardwareProtocolCANV2)itf).SetInterfaceCRI();
+                    itf.SetInterfaceCRI();
                     // overwrite IP address from text box
 
                     ((Hardware.HardwareInterfaceCRI)Hardware.HardwareProtocolCANV2.hwInterface).IpAddress = this.tbIPAddress.Text;
 
 
                     // Register the the changed Event
-                    ((Hardware.HardwareProtocolCANV2)itf).ConnectionStatusChanged += OnConnectionStatusChanged;
+                    itf.ConnectionStatusChanged += OnConnectionStatusChanged;
 
                     log.Info("Connecting...");
 
@@ -890,7 +888,7 @@ namespace ModuleControl
                     this.itf = protocol;
 
                     // Register the the changed Event
-                    ((Hardware.HardwareProtocolCANV2)itf).ConnectionStatusChanged += OnConnectionStatusChanged;
+                    itf.ConnectionStatusChanged += OnConnectionStatusChanged;
 
                     log.Info("CAN Connecting...");
 
@@ -929,7 +927,7 @@ namespace ModuleControl
 
                     itf.Disconnect();
 
-                    ((Hardware.HardwareProtocolCANV2)itf).ConnectionStatusChanged -= OnConnectionStatusChanged;
+                    itf.ConnectionStatusChanged -= OnConnectionStatusChanged;
                     itf = null;
 
                     labelRebelencoderFirmwareVersion.Text = "no Version";

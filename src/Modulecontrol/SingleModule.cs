@@ -500,14 +500,14 @@ namespace ModuleControl
                 unlockRebelEncoderEEPROM();
                 log.InfoFormat("Encoderpoint {0} - {1} set", Step, Step * 10);
                 calibData[6] = Step;
-                ((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived = false;
+                itf.joints[0].RebelEncoderMSGReceived = false;
                 itf.SendCANMessageByIndex(0, calibData, 7);
                 Step++;
 
                 Thread.Sleep(500);
 
                 int Cnt = 0;
-                while (((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived != true)
+                while (itf.joints[0].RebelEncoderMSGReceived != true)
                 {
                     Cnt++;
                     if (Cnt > 2000)
@@ -522,7 +522,7 @@ namespace ModuleControl
                     Thread.Sleep(1);
                 }
 
-                ((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived = false;
+                itf.joints[0].RebelEncoderMSGReceived = false;
             }
 
             Interpolator(CalibVelocity, 0.0d);
@@ -547,7 +547,7 @@ namespace ModuleControl
         {
             //Accelleration has to be 1/30 of CalibVelocity to cage the maximum peak current 
 
-            double Accelleration = (double)TargetVelocity / (double)30.0;
+            double Accelleration = TargetVelocity / 30.0;
             double[] ActualJoints = new double[6];
             itf.GetJoints(ref ActualJoints);
             double ActualJoint = ActualJoints[0];
@@ -625,7 +625,7 @@ namespace ModuleControl
             calibData[5] = 0;
 
             // debug log
-            string logLine = string.Format("Reading calibration from CAN ID 0x{0:X2}\n", ((Hardware.HardwareProtocolCANV2)itf).joints[0].messageID ) + DateTime.Now.ToString();
+            string logLine = string.Format("Reading calibration from CAN ID 0x{0:X2}\n", itf.joints[0].messageID ) + DateTime.Now.ToString();
             writeToRebelLog(logLine);
 
             CalibData.clear();
@@ -638,9 +638,9 @@ namespace ModuleControl
 
                 int Cnt = 0;
                 calibData[2] = (byte)(Step + i);
-                ((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived = false;
+                itf.joints[0].RebelEncoderMSGReceived = false;
                 itf.SendCANMessageByIndex(0, calibData, 7);
-                while(((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived != true)
+                while(itf.joints[0].RebelEncoderMSGReceived != true)
                 {
                     Cnt++;
                     if (Cnt > 2000)
@@ -652,8 +652,8 @@ namespace ModuleControl
                     }
                     Thread.Sleep(1);
                 }
-                int gelA = (((Hardware.HardwareProtocolCANV2)itf).joints[0].Rebeldata[3] << 8) + (((Hardware.HardwareProtocolCANV2)itf).joints[0].Rebeldata[4]);
-                int gelB = (((Hardware.HardwareProtocolCANV2)itf).joints[0].Rebeldata[5] << 8) + (((Hardware.HardwareProtocolCANV2)itf).joints[0].Rebeldata[6]);
+                int gelA = (itf.joints[0].Rebeldata[3] << 8) + (itf.joints[0].Rebeldata[4]);
+                int gelB = (itf.joints[0].Rebeldata[5] << 8) + (itf.joints[0].Rebeldata[6]);
                 logLine = "Pos: " + (i * 10).ToString("D3") + "° A: " + gelA.ToString("X4") + " B: " + gelB.ToString("X4");
                 writeToRebelLog(logLine);
 
@@ -861,9 +861,9 @@ namespace ModuleControl
             calibCData[5] = 0;
             calibCData[6] = 0;
 
-            ((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived = false;
+            itf.joints[0].RebelEncoderMSGReceived = false;
             itf.SendCANMessageByIndex(0, calibCData, 7);
-            while (((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived != true)
+            while (itf.joints[0].RebelEncoderMSGReceived != true)
             {
                 Cnt++;
                 if (Cnt > 2000)
@@ -872,13 +872,13 @@ namespace ModuleControl
                     _ThreadRebelReadCalibrationRunning = false;
                     return;
                 }
-                ((Hardware.HardwareProtocolCANV2)itf).joints[0].RebelEncoderMSGReceived = false;
+                itf.joints[0].RebelEncoderMSGReceived = false;
                 Thread.Sleep(1);
             }
-            int Rebelmajor = (((Hardware.HardwareProtocolCANV2)itf).joints[0].Rebeldata[5]);
-            int Rebelmajor_Update = (((Hardware.HardwareProtocolCANV2)itf).joints[0].Rebeldata[6]);
+            int Rebelmajor = (itf.joints[0].Rebeldata[5]);
+            int Rebelminor = (itf.joints[0].Rebeldata[6]);
 
-            SetFWVersionUI(Rebelmajor, Rebelmajor_Update);
+            SetFWVersionUI(Rebelmajor, Rebelminor);
         }
 
         public Task ReadRebelFWVersionAsync()

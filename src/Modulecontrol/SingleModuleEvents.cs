@@ -176,10 +176,10 @@ namespace ModuleControl
         {
             if (itf != null)
             {
-                int jointID = ((HardwareProtocolCANV2)itf).joints[0].messageID;
+                int jointID = itf.joints[0].messageID;
 
                 log.Info("INFO - Restarting Device");
-                ((HardwareProtocolCANV2)itf).RestartDevice(jointID, HardwareProtocolCANV2.RESTART_STATE.RESTART_COMPLETED_BOOTLOADER);
+                itf.RestartDevice(jointID, HardwareProtocolCANV2.RESTART_STATE.RESTART_COMPLETED_BOOTLOADER);
                 labelRebelencoderFirmwareVersion.Text = "no Version";
                 FWVersionLabel.Text = "no Version";
             }
@@ -252,8 +252,8 @@ namespace ModuleControl
             {
                 try
                 {
-                    int jointID = ((HardwareProtocolCANV2)itf).joints[0].messageID;
-                    var FWVersion = ((HardwareProtocolCANV2)itf).GetFWVersion(jointID);
+                    int jointID = itf.joints[0].messageID;
+                    var FWVersion = itf.GetFWVersion(jointID);
                     string FWVersion_string = "v" + FWVersion.Item1.ToString("D2") + "." + FWVersion.Item2.ToString("D2") + "." + FWVersion.Item3.ToString("D2");
                     FWVersionLabel.Text = FWVersion_string;
                 }
@@ -297,8 +297,8 @@ namespace ModuleControl
             {
                 try
                 {
-                    int jointID = ((HardwareProtocolCANV2)itf).joints[0].messageID;
-                    FWVersion = ((HardwareProtocolCANV2)itf).GetFWVersion(jointID);
+                    int jointID = itf.joints[0].messageID;
+                    FWVersion = itf.GetFWVersion(jointID);
                 }
                 catch (Exception exc)
                 {
@@ -414,7 +414,7 @@ namespace ModuleControl
         {
             DispatcherUI.Invoke(() =>
             {
-                if(itf!=null && ((HardwareProtocolCANV2)itf).GetConnectionStatus())
+                if(itf!=null && itf.GetConnectionStatus())
                 {
                     textBoxGearScale.Enabled = false;
                     cbRebelCalibrationGearboxSelector.Enabled = false;
@@ -570,7 +570,7 @@ namespace ModuleControl
 
         private void setExtendedErrorLEDs()
         {
-            HardwareProtocolCANV2 protocol = itf as HardwareProtocolCANV2;
+            HardwareProtocolCANV2 protocol = itf;
             if ((protocol != null) && (itf != null))
             {
                 byte adc_error = protocol.joints[0].ADC_Ext_Error;
@@ -610,7 +610,7 @@ namespace ModuleControl
 
         private void setDIN()
         {
-            HardwareProtocolCANV2 protocol = itf as HardwareProtocolCANV2;
+            HardwareProtocolCANV2 protocol = itf;
             if ((protocol != null) && (itf != null))
             {
                 itf.GetDigitalIO(0, ref DigitalIn);
@@ -851,7 +851,7 @@ namespace ModuleControl
                      }
                 }
             };
-            (itf as HardwareProtocolCANV2).InstallCanMessageHandler(gscbHandler);
+            itf.InstallCanMessageHandler(gscbHandler);
 
             itf.SendCANMessage(canIDSelected, canDataPos1, canDataPos1.Length);
             itf.SendCANMessage(canIDSelected, canDataPos2, canDataPos2.Length);
@@ -860,16 +860,16 @@ namespace ModuleControl
 
             Thread.Sleep(100);
             var dt = DateTime.Now;
-            bool ContinueLoop;
+            bool allReceived;
             do // wait until ChARM has replied or timeout occured in case module is not connected
             {
                 Thread.Sleep(10);
-                ContinueLoop = pos1Received && pos2Received && accReceived && speedReceived;
-            } while ((!ContinueLoop) && ((DateTime.Now - dt) < TimeSpan.FromSeconds(2)));
+                allReceived = pos1Received && pos2Received && accReceived && speedReceived;
+            } while ((!allReceived) && ((DateTime.Now - dt) < TimeSpan.FromSeconds(2)));
 
-            (itf as HardwareProtocolCANV2).RemoveCanMessageHandler(gscbHandler);
+            itf.RemoveCanMessageHandler(gscbHandler);
 
-            if (ContinueLoop)
+            if (allReceived)
             {
                 double gearScale = Double.Parse(textBoxGearScale.Text, new CultureInfo("en-US"));
 
@@ -915,7 +915,7 @@ namespace ModuleControl
 
             if ((TestMotorcontrollerWindow == null) || (!TestMotorcontrollerWindow.IsLoaded))
             {
-                TestMotorcontrollerWindow = new TestMotorController(itf as HardwareProtocolCANV2);
+                TestMotorcontrollerWindow = new TestMotorController(itf);
             }
             setGearReduction("70");
             setGearScale("1433.33");
