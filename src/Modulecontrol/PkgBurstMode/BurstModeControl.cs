@@ -187,7 +187,6 @@ namespace ModuleControl.PkgBurstMode
 
         private void OnBurstModeCombo_SelectedIndexChanged(object sender, EventArgs e)
         {
-            int selectedIndex = m_BurstModeCombo.SelectedIndex;
         }
 
         private void BeginListening(BurstModeType mode)
@@ -283,8 +282,8 @@ namespace ModuleControl.PkgBurstMode
                         count++;
                     }
 
-                    avgValue /= (double)count;
-                    avgSetPoint /= (double)count;
+                    avgValue /= count;
+                    avgSetPoint /= count;
 
                     m_SeriesValue.Values.Add(new LiveCharts.Defaults.ObservablePoint(data[i].Index, avgValue));
                     m_SeriesSetPoint.Values.Add(new LiveCharts.Defaults.ObservablePoint(data[i].Index, avgSetPoint));

@@ -371,8 +371,8 @@ namespace ModuleControl.PkgBurstMode
                 {
                     // Bytes BE 01 02 FF 38 ED give data 0x0102 = 258 and setPoint 0xFF38, which
                     // the short cast turns into -200.
-                    short data = (short)(((short)m_ReceiveBuffer[1] << 8) | (short)m_ReceiveBuffer[2]);
-                    short setPoint = (short)(((short)m_ReceiveBuffer[3] << 8) | (short)m_ReceiveBuffer[4]);
+                    short data = (short)((m_ReceiveBuffer[1] << 8) | m_ReceiveBuffer[2]);
+                    short setPoint = (short)((m_ReceiveBuffer[3] << 8) | m_ReceiveBuffer[4]);
                     LogDataPoint(wtr, data, setPoint);
 
                     m_BufferMutex.WaitOne();
