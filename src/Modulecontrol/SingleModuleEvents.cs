@@ -570,13 +570,12 @@ namespace ModuleControl
 
         private void setExtendedErrorLEDs()
         {
-            HardwareProtocolCANV2 protocol = itf;
-            if ((protocol != null) && (itf != null))
+            if (itf != null)
             {
-                byte adc_error = protocol.joints[0].ADC_Ext_Error;
-                byte motor_error = protocol.joints[0].Motor_Ext_Error;
-                byte rebelenc_error = protocol.joints[0].REBELENC_Ext_Error;
-                byte controller_error = protocol.joints[0].CONTROLLER_Ext_Error;
+                byte adc_error = itf.joints[0].ADC_Ext_Error;
+                byte motor_error = itf.joints[0].Motor_Ext_Error;
+                byte rebelenc_error = itf.joints[0].REBELENC_Ext_Error;
+                byte controller_error = itf.joints[0].CONTROLLER_Ext_Error;
 
                 setStatusLED(adc_error, 0, LED_ADC_Offset);
 
@@ -610,8 +609,7 @@ namespace ModuleControl
 
         private void setDIN()
         {
-            HardwareProtocolCANV2 protocol = itf;
-            if ((protocol != null) && (itf != null))
+            if (itf != null)
             {
                 itf.GetDigitalIO(0, ref DigitalIn);
                 if ((DigitalIn & 0x01) > 0)
