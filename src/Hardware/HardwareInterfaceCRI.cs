@@ -227,6 +227,7 @@ namespace Hardware
 
                         }
                     }
+                    tthis.RequestBridgeMode(false);
                 }
             }
             catch (Exception e)
@@ -235,7 +236,6 @@ namespace Hardware
             }
 
             tthis.flagStopRequest = true;
-            tthis.RequestBridgeMode(false);
             tthis.IsConnected = false;
 
             if (tthis.clientSocket != null)
